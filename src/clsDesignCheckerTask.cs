@@ -1,4 +1,5 @@
 using System;
+using SolidWorks.Interop.swconst;
 
 namespace swBackOfficeTask
 { 

@@ -3,8 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using SolidWorks.Interop.swpublished;
-using SolidWorksTools;
 using Microsoft.VisualBasic;
 using System.Linq;
 

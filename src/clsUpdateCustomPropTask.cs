@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using SolidWorksTools;
 using Microsoft.VisualBasic;
 
 namespace swBackOfficeTask

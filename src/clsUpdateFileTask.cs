@@ -7,7 +7,6 @@ using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using SolidWorks.Interop.swdocumentmgr;
 using swBackOfficeTask;
-using RALMEDEXBackOffice;
 using Microsoft.VisualBasic;
 using System.Runtime;
 using System.Runtime.CompilerServices;

@@ -105,7 +105,7 @@ namespace swBackOfficeTask
 				p = "swAnnotationType_e";
 				// Annotations are counted only if the enum table loads; a non-zero result leaves
 				// just the feature counts.
-				if (modGetSWEnum.LoadSWEnum(ref sTable, ref p, ref SWPath) == 0)
+				if ((int)modGetSWEnum.LoadSWEnum(ref sTable, ref p, ref SWPath) == 0)
 				{
 					if (SWModel.GetType().Equals(swDocumentTypes_e.swDocDRAWING))
 					{

@@ -199,4 +199,22 @@ namespace swBackOfficeTask
             return expression.Substring(expression.Length - length);
         }
     }
+
+    // VB-style DateDiff()
+    public static class SimulateDateDiff
+    {
+        public enum DateInterval
+        {
+            Second
+        }
+
+        /// <summary>
+        /// Returns the number of whole intervals from startDate to endDate; negative when endDate is
+        /// earlier.
+        /// </summary>
+        public static long DateDiff(DateInterval interval, DateTime startDate, DateTime endDate)
+        {
+            return (long)(endDate - startDate).TotalSeconds;
+        }
+    }
 }

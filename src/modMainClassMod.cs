@@ -5,7 +5,6 @@ using Microsoft.VisualBasic;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using SolidWorks.Interop.swdocumentmgr;
-using SolidWorks.Interop.swcommands;
 
 namespace swBackOfficeTask
 {
@@ -225,8 +224,7 @@ namespace swBackOfficeTask
         {
             object functionReturnValue = null;
             string appPath = null;
-            appPath = new string('\0', modMainClassMod.MAX_PATH);
-            modMainClassMod.GetModuleFileName(0, appPath, modMainClassMod.MAX_PATH);
+            appPath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
             bool bFlag = false;
             bFlag = false;
     
@@ -240,8 +238,7 @@ namespace swBackOfficeTask
                     bFlag = true;
             }
             if ((bFlag)) {
-                Type objType = Type.GetTypeFromProgID("DesignStar2007.Application");
-                functionReturnValue = Activator.CreateInstance(objType);
+                functionReturnValue = Interaction.CreateObject("DesignStar2007.Application");
             } else {
                 if ((checkExisting)) {
                     object swApp = null;
@@ -254,14 +251,12 @@ namespace swBackOfficeTask
                     }
 
                     if (swApp == null) {
-                        Type objType = Type.GetTypeFromProgID("SldWorks.Application");
-                        functionReturnValue = Activator.CreateInstance(objType);
+                        functionReturnValue = Interaction.CreateObject("SldWorks.Application");
                     } else {
                         functionReturnValue = swApp;
                     }
                 } else {
-                    Type objType = Type.GetTypeFromProgID("SldWorks.Application");
-                    functionReturnValue = Activator.CreateInstance(objType);
+                    functionReturnValue = Interaction.CreateObject("SldWorks.Application");
                 }
             }
             return functionReturnValue;

@@ -12,7 +12,6 @@ using System.Net.Http;
 using Microsoft.VisualBasic.FileIO;
 using System.Net;
 using Microsoft.VisualBasic;
-using DTSBackOffice;
 using System.Net.Http.Headers;
 
 namespace swBackOfficeTask

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Security.Cryptography;
 using System.Net.Http;
-using DTSBackOfficeLib;
 using System.Linq.Expressions;
 
 namespace swBackOfficeTask

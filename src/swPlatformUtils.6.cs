@@ -1,4 +1,3 @@
-using DTSBackOffice;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,7 +10,6 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 
-using DSF;
 
 namespace swBackOfficeTask
 {

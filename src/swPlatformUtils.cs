@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.Serialization.Formatters;
-using DTSCommon;
 using System.Net;
 using System.Web.Script.Serialization;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Policy;
 using swBackOfficeTask;
-using DTSBackOffice;
 using System.Security.RightsManagement;
 
 namespace swBackOfficeTask
