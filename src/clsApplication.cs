@@ -91,6 +91,11 @@ namespace swBackOfficeTask
 					strName = ((Sheet)swDrawing.GetCurrentSheet()).GetName();
 					NumSheets = swDrawing.GetSheetCount();
 					SheetNames = (string[])swDrawing.GetSheetNames();
+					// File 5 gets each sheet's list of failed features, file 6 the sheet count.
+					Microsoft.VisualBasic.FileSystem.FileOpen(5, DrawFeatureNameFile, OpenMode.Output, OpenAccess.Default, OpenShare.Default, -1);
+					Microsoft.VisualBasic.FileSystem.FileOpen(6, DrawFeatureSheetCountFile, OpenMode.Output, OpenAccess.Default, OpenShare.Default, -1);
+					Microsoft.VisualBasic.FileSystem.PrintLine(6, NumSheets);
+					Microsoft.VisualBasic.FileSystem.FileClose(new int[] { 6 });
 					for (i = 0; i < NumSheets; i++)
 					{
 						ErrorChars = "";
@@ -112,8 +117,10 @@ namespace swBackOfficeTask
 							}
 						}
 						ErrorChars = "*" + ErrorChars + "*";
+						Microsoft.VisualBasic.FileSystem.PrintLine(5, ErrorChars);
 						string ResultBMPName = BMPResultPathName + Line + "__" + Convert.ToString(i + 1) + ".BMP";
 					}
+					Microsoft.VisualBasic.FileSystem.FileClose(new int[] { 5 });
 					// The sheet that was active on entry is restored after the loop.
 					swDrawing.ActivateSheet(strName);
 				}
@@ -378,7 +385,7 @@ namespace swBackOfficeTask
 
 			try
 			{
-				partDoc = (IPartDoc)Part;
+				partDoc = Part as IPartDoc;
 				swFeatureData = Part.GetActiveConfiguration();
 				ErrorChars = "";
 
@@ -388,7 +395,7 @@ namespace swBackOfficeTask
 				// GetFailedFeaturesPerConfig opens it before calling. Each configuration adds a
 				// fixed block of lines: configuration name, feature count, failed names, edge
 				// count, then exactly 12 mass values.
-				Microsoft.VisualBasic.FileSystem.PrintLine(5, swFeatureData.Name);
+				Microsoft.VisualBasic.FileSystem.PrintLine(5, (string)swFeatureData.Name);
 				Microsoft.VisualBasic.FileSystem.PrintLine(5, featureCount);
 
 				for (jFeat = 0; jFeat < featureCount; jFeat++)
@@ -416,7 +423,7 @@ namespace swBackOfficeTask
 				Microsoft.VisualBasic.FileSystem.PrintLine(5, ErrorChars);
 
 				j = Part.GetType();
-				if (j.Equals(swDocumentTypes_e.swDocPART))
+				if (j.Equals((int)swDocumentTypes_e.swDocPART))
 				{
 					int nErr = 0;
 					bool BodyType = false;
@@ -431,7 +438,7 @@ namespace swBackOfficeTask
 				Microsoft.VisualBasic.FileSystem.PrintLine(5, nEdgeCount);
 
 				j = Part.GetType();
-				if (j.Equals(swDocumentTypes_e.swDocPART))
+				if (j.Equals((int)swDocumentTypes_e.swDocPART))
 				{
 					if (partDoc.Body() != null)
 					{
@@ -467,7 +474,7 @@ namespace swBackOfficeTask
 				else
 				{
 					j = Part.GetType();
-					if (j.Equals(swDocumentTypes_e.swDocASSEMBLY))
+					if (j.Equals((int)swDocumentTypes_e.swDocASSEMBLY))
 					{
 						FeatureObject = swFeatureData.GetRootComponent();
 						if (FeatureObject != null)
@@ -652,10 +659,6 @@ namespace swBackOfficeTask
 				WriteTraceLog(ref ErrMsg);
 
 				errStep = "Err_CompCount";
-				// The property manager is created before the session is attached. A failure here
-				// is reported as a component count failure.
-				PropMan2 = Activator.CreateInstance(Type.GetTypeFromProgID("SldClasses.clsPropertyManager"));
-
 				if (MultiSession)
 				{
 					errStep = "Err_MyCreateObject";
@@ -681,7 +684,7 @@ namespace swBackOfficeTask
 				}
 				// The journal header is written before the count line, which follows as a comment
 				// line with a blank line after it.
-				PropMan2.InfoHeaderToJournal(glbProcessID, MultiSession);
+				JournalErrors.InfoHeaderToJournal(ref glbProcessID, ref MultiSession);
 				swApp.RecordLine("'   ComponentCount " + Convert.ToString(nCompCount));
 				swApp.RecordLine("");
 

@@ -67,6 +67,7 @@ namespace swBackOfficeTask
             if((m_warningLogger == null))
             {
                 m_warningLogger = new clsLogger();
+                m_debugLogger = new clsLogger();
             }
             m_warningLogger.FilePath = setIn;
         }

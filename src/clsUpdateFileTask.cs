@@ -94,14 +94,16 @@ public class clsUpdateFileTask
     }
 
     /// <summary>
-    /// The warning logger is created on first use here, so WarningOut depends on this setter having
-    /// been called. The debug logger is never created in this class.
+    /// The loggers are created on first use here, so WarningOut depends on this setter having
+    /// been called.
     /// </summary>
     public void SetWarningFilePath(ref string setIn)
     {
         if (warningLogger == null)
         {
             warningLogger = new clsLogger();
+            warningLogger.IsEnabled = true;
+            debugLogger = new clsLogger();
         }
         warningLogger.FilePath = setIn;
     }

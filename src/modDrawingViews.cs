@@ -44,7 +44,7 @@ namespace swBackOfficeTask {
 
                 // Only drawing documents are processed. Any other document type falls through and
                 // the method returns false without changes.
-                if (ActiveDoc.GetType().Equals(swDocumentTypes_e.swDocDRAWING)) {
+                if (ActiveDoc.GetType().Equals((int)swDocumentTypes_e.swDocDRAWING)) {
                     ActiveDrawingView = ActiveDoc.GetFirstView;
                     // The first view returned is the sheet itself, so it is skipped and only real
                     // drawing views are walked.
@@ -119,7 +119,7 @@ namespace swBackOfficeTask {
 
                 ActiveDoc = swApp.ActiveDoc;
                 i = 0;
-                if (ActiveDoc.GetType().Equals(swDocumentTypes_e.swDocDRAWING)) {
+                if (ActiveDoc.GetType().Equals((int)swDocumentTypes_e.swDocDRAWING)) {
 
                     ActiveDrawingView = ActiveDoc.GetFirstView;
                     ActiveDrawingView = ActiveDrawingView.GetNextView;
@@ -185,7 +185,7 @@ namespace swBackOfficeTask {
 
                 ActiveDoc = swApp.ActiveDoc;
 
-                if (ActiveDoc.GetType().Equals(swDocumentTypes_e.swDocDRAWING)) {
+                if (ActiveDoc.GetType().Equals((int)swDocumentTypes_e.swDocDRAWING)) {
                     i = 0;
                     NextView = ActiveDoc.GetFirstView;
                     NextView = NextView.GetNextView;

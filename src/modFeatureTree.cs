@@ -37,7 +37,6 @@ namespace swBackOfficeTask
                 object fname = null;
                 short nun = 0;
                 string p = null;
-			    swPropMgr = System.Activator.CreateInstance(System.Type.GetTypeFromProgID("SldClasses.clsPropertyManager"));
 				if (MultiSession)
 				{
 					// IRT marks the connection step so the catch can tell a connection failure
@@ -62,7 +61,7 @@ namespace swBackOfficeTask
 					return tempGetFeatures;
 				}
 				 
-				swPropMgr.InfoHeaderToJournal(glbProcessID, MultiSession);
+				JournalErrors.InfoHeaderToJournal(ref glbProcessID, ref MultiSession);
 				 
 				X.RecordLine("'   Feature List");
 				
@@ -107,7 +106,7 @@ namespace swBackOfficeTask
 				// just the feature counts.
 				if ((int)modGetSWEnum.LoadSWEnum(ref sTable, ref p, ref SWPath) == 0)
 				{
-					if (SWModel.GetType().Equals(swDocumentTypes_e.swDocDRAWING))
+					if (SWModel.GetType().Equals((int)swDocumentTypes_e.swDocDRAWING))
 					{
 						// For drawings the loop walks every view and tallies each view's
 						// annotations.
@@ -141,7 +140,7 @@ namespace swBackOfficeTask
 						
 						// Any document other than a drawing makes just one pass, over its own
 						// annotations.
-						if (!SWModel.GetType().Equals(swDocumentTypes_e.swDocDRAWING))
+						if (!SWModel.GetType().Equals((int)swDocumentTypes_e.swDocDRAWING))
 						{
 							break;
 						}

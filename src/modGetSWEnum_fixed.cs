@@ -24,7 +24,7 @@ namespace swBackOfficeTask
                 string templine = null;
                 string parentPath = null;
                 string @out = null;
-                Int16 P = 0;
+                int P = 0;
                 short slashCount = 0;
                 
                 short cb = Convert.ToInt16(FileSystem.FreeFile());
@@ -86,7 +86,7 @@ namespace swBackOfficeTask
                                 if (!string.IsNullOrEmpty(templine))
                                 {
                                     // Parsing Logic
-                                    P = Convert.ToInt16(Math.Floor(SimulateVal.Val(templine.Substring(2 + templine.IndexOf("=")))));
+                                    P = Convert.ToInt32(Math.Floor(SimulateVal.Val(templine.Substring(2 + templine.IndexOf("=")))));
                                     @out = templine;
                                     
                                     // Cleanup "sw" prefix and whitespace

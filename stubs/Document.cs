@@ -49,7 +49,7 @@ namespace SolidWorks.Interop.sldworks
         internal bool ReadOnly;
         internal string ActiveConfigurationName;
         internal string CurrentSheetName;
-        readonly Stack<List<Item>> undo = new Stack<List<Item>>();
+        readonly Stack<List<Tuple<Item, string, string>>> undo = new Stack<List<Tuple<Item, string, string>>>();
         DocumentExtension extension;
         StandInModelView activeView;
         StandInPageSetup pageSetup;
@@ -106,15 +106,18 @@ namespace SolidWorks.Interop.sldworks
             else item.Value = value;
         }
 
-        /// <summary>Keeps a copy of the items so that EditUndo can bring them back.</summary>
+        /// <summary>Keeps the items and their values so that EditUndo can bring them back.</summary>
         internal void Remember()
         {
-            undo.Push(Items.Select(i => new Item(i.Key, i.Value)).ToList());
+            undo.Push(Items.Select(i => Tuple.Create(i, i.Key, i.Value)).ToList());
         }
 
         public void EditUndo(int steps)
         {
-            for (int n = 0; n < steps && undo.Count > 0; n++) Items = undo.Pop();
+            for (int n = 0; n < steps && undo.Count > 0; n++)
+            {
+                Items = undo.Pop().Select(t => { t.Item1.Key = t.Item2; t.Item1.Value = t.Item3; return t.Item1; }).ToList();
+            }
         }
 
         internal string Scope

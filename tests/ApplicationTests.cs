@@ -1,0 +1,71 @@
+using System.IO;
+using SolidWorks.Interop.sldworks;
+using Xunit;
+
+namespace swBackOfficeTask.Tests
+{
+    /// <summary>The harness calls work on the document the host has opened in the session.</summary>
+    public class ApplicationTests
+    {
+        static clsApplication Open(Workspace ws, string doc, int type)
+        {
+            int errors = 0, warnings = 0;
+            Assert.NotNull(ws.App.OpenDoc6(doc, type, 1, "", ref errors, ref warnings));
+            return new clsApplication { ResultPath = ws.Dir, SWPath = ws.Dir };
+        }
+
+        [Fact]
+        public void ComponentCount_journals_the_root_components_under_an_information_header()
+        {
+            using (var ws = new Workspace())
+            {
+                ws.Doc("pin.SLDPRT", "body=3|0");
+                clsApplication app = Open(ws, ws.Doc("top.SLDASM", "component=pin.SLDPRT", "component=pin.SLDPRT"), 2);
+                Assert.Equal(0, app.ComponentCount());
+                Assert.Contains("'                  Information (ST)\n'   ---------------------------------------------\n'   ComponentCount 2", ws.Journal.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void Features_journals_features_and_the_annotations_of_every_drawing_view()
+        {
+            using (var ws = new Workspace())
+            {
+                ws.Doc("samples/appComm/swconst.bas", "Public Enum swAnnotationType_e", "\tswDatumTag = 2", "\tswNote = 6", "End Enum");
+                clsApplication app = Open(ws, ws.Doc("plate.SLDDRW", "sheet=Sheet1", "view=Sheet1|Drawing View1|0.1|0.1|2|a.SLDPRT",
+                    "view=Sheet1|Drawing View2|0.2|0.1|2|a.SLDPRT", "feature=Sheet Format1|SheetFormat|0",
+                    "annotation=Sheet1|6", "annotation=Drawing View1|6", "annotation=Drawing View2|2"), 3);
+                Assert.Equal(0, app.Features());
+                string journal = ws.Journal;
+                Assert.Contains("'      SheetFormat    Qty: 1", journal);
+                Assert.Contains("'      Note     Qty: 2", journal);
+                Assert.Contains("'      DatumTag     Qty: 1", journal);
+                Assert.Contains("'   End Feature List", journal);
+            }
+        }
+
+        [Fact]
+        public void View_checks_and_configuration_walk_leave_the_documents_as_they_were()
+        {
+            using (var ws = new Workspace())
+            {
+                clsApplication app = Open(ws, ws.Doc("plate.SLDDRW", "sheet=Sheet1", "view=Sheet1|Drawing View1|0.1|0.1|2|a.SLDPRT",
+                    "view=Sheet1|Drawing View2|0.2|0.1|2|a.SLDPRT"), 3);
+                var drawing = (DrawingDoc)ws.App.ActiveDoc;
+                Assert.Equal(0, app.ViewCutPaste());
+                Assert.Equal(0, app.CreateSectionView());
+                Assert.Equal(0, app.ActivateSheets());
+                Assert.Equal(new[] { "Sheet1" }, drawing.GetSheetNames());
+                var firstView = (View)((View)drawing.GetFirstView()).GetNextView();
+                Assert.NotNull(firstView.GetNextView());
+                Assert.Null(((View)firstView.GetNextView()).GetNextView());
+
+                Open(ws, ws.Doc("a.SLDPRT", "configuration=A", "configuration=B"), 1);
+                ModelDoc2 part = ws.App.ActiveDoc;
+                Assert.Equal(0, new clsApplication { ResultPath = ws.Dir }.ActivateConfigs());
+                Assert.Equal("A", ((Configuration)part.GetActiveConfiguration()).Name);
+                Assert.DoesNotContain("Failed", File.ReadAllText(ws.File("TraceLog.log")));
+            }
+        }
+    }
+}
