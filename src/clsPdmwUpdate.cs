@@ -852,9 +852,7 @@ namespace swBackOfficeTask
 				LARGE_INTEGER i64TotalBytes = default(LARGE_INTEGER);
 				LARGE_INTEGER i64FreeBytes = default(LARGE_INTEGER);
 
-				GetDiskFreeSpaceEx(System.IO.Path.GetPathRoot(directoryForFiles), ref i64FreeBytesToCaller, ref i64TotalBytes, ref i64FreeBytes);
-
-				diskSize = CLargeInt(ref i64FreeBytesToCaller.lowpart, ref i64FreeBytesToCaller.highpart);
+				diskSize = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(directoryForFiles)).AvailableFreeSpace;
 
 				// Requires 3000 bytes of headroom beyond the file size. If that check fails, this
 				// deletes the whole updating directory, including earlier "_bk_" backups, then
@@ -863,9 +861,7 @@ namespace swBackOfficeTask
 				{
 					CleanUpBackupFiles();
 
-					GetDiskFreeSpaceEx(System.IO.Path.GetPathRoot(directoryForFiles), ref i64FreeBytesToCaller, ref i64TotalBytes, ref i64FreeBytes);
-
-					diskSize = CLargeInt(ref i64FreeBytesToCaller.lowpart, ref i64FreeBytesToCaller.highpart);
+					diskSize = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(directoryForFiles)).AvailableFreeSpace;
 
 					if (sizeNeeded + 3000d > diskSize)
 					{
@@ -1078,7 +1074,7 @@ namespace swBackOfficeTask
 			try
 			{
 				returnedErrString = "";
-				pdmwConn = Activator.CreateInstance(Type.GetTypeFromProgID("PDMWorks.PDMWConnection"));
+				pdmwConn = Interaction.CreateObject("PDMWorks.PDMWConnection");
 
 				if (pdmwConn == null)
 				{
@@ -1452,7 +1448,8 @@ namespace swBackOfficeTask
 
 						// Strips everything from the first "." onwards to form the base for the
 						// sheet image file names. For example, "a.b.SLDDRW" becomes "a".
-						fileName = docNameIn.Substring(0, docNameIn.Length - System.Convert.ToString(docNameIn.Substring(docNameIn.IndexOf("."))).Length);
+						fileName = System.IO.Path.GetFileName(docNameIn.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+						fileName = fileName.Substring(0, fileName.Length - System.Convert.ToString(fileName.Substring(fileName.IndexOf("."))).Length);
 						string swBMPFile = updatingDir + "\\" + fileName + "__";
 						answer = clsAPP.FailFeatureInSheets(ref updatingDir, ref swBMPFile);
 						clsAPP.GetBMPInSheets(ref swBMPFile);
