@@ -72,6 +72,10 @@ static class Program
             {
                 field.SetValue(task, Value(pair.Value, field.FieldType));
             }
+            else if (!args[1].Split('+').Any(m => type.GetMethod(m, flags).GetParameters().Any(p => p.Name == pair.Key)))
+            {
+                throw new ArgumentException(args[0] + " has no setter, field or parameter " + pair.Key);
+            }
         }
 
         foreach (string name in args[1].Split('+'))

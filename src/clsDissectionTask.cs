@@ -66,6 +66,7 @@ namespace swBackOfficeTask
                 // Nothing runs unless SetSolidWorks has been called first. The command's outcome
                 // is not checked, so returnedErrString stays empty.
                 m_swApp.Command(5333, docNameIn);
+                retval = true;
 
             }
 

@@ -235,12 +235,13 @@ namespace SolidWorks.Interop.sldworks
         /// </summary>
         internal int SaveTo(string path, bool copy, string extra)
         {
+            path = Session.FullPath(path);
             string ext = Path.GetExtension(path).ToLowerInvariant();
             if (NativeExtensions.Contains(ext))
             {
                 if (TypeOf(path, new List<Item>()) != GetType()) return (int)swFileSaveError_e.swFileSaveFormatNotAvailable;
                 int errors = Write(path);
-                if (errors == 0 && !copy) PathName = Session.FullPath(path);
+                if (errors == 0 && !copy) PathName = path;
                 return errors;
             }
             if (ImageExtensions.Contains(ext)) return SaveImage(path, 400, 300) ? 0 : (int)swFileSaveError_e.swGenericSaveError;

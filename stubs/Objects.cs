@@ -295,6 +295,11 @@ namespace SolidWorks.Interop.sldworks
         public int PrinterPaperLength { get; set; }
         public int PrinterPaperSource { get; set; }
         public int Orientation { get; set; }
+
+        internal string Describe()
+        {
+            return "papersize=" + PrinterPaperSize + "|orientation=" + Orientation + "|scaletofit=" + ScaleToFit + "|scale=" + Scale2.ToString(CultureInfo.InvariantCulture) + "|color=" + DrawingColor;
+        }
     }
 
     public class StandInPrintSpecification : LateBound, PrintSpecification
@@ -422,7 +427,7 @@ namespace SolidWorks.Interop.sldworks
         public void PrintOut4(string printerName, string printFileName, object printSpecification)
         {
             StandInPrintSpecification spec = (StandInPrintSpecification)printSpecification;
-            string job = "printer=" + printerName + "|" + spec.Describe() + "|pagesetup=" + UsePageSetup;
+            string job = "printer=" + printerName + "|" + spec.Describe() + "|" + ((StandInPageSetup)doc.PageSetup).Describe();
             if (string.IsNullOrEmpty(printFileName)) doc.Session.Journal("' Print " + doc.GetTitle() + " " + job);
             else File.WriteAllText(printFileName, doc.Rendering(Path.GetExtension(printFileName).TrimStart('.').ToUpperInvariant(), "print=" + job));
         }

@@ -203,6 +203,7 @@ namespace SolidWorks.Interop.sldworks
         /// <summary>A new, unsaved document made from a template file.</summary>
         public ModelDoc2 NewDocument(string templateName, int paperSize, double width, double height)
         {
+            templateName = S.FullPath(templateName);
             if (!File.Exists(templateName)) return null;
             List<Item> items = ModelDocument.Read(templateName);
             ModelDocument doc = ModelDocument.Create(S, ModelDocument.TypeOf(templateName, items), items);
@@ -218,6 +219,7 @@ namespace SolidWorks.Interop.sldworks
         /// </summary>
         public bool LoadFile2(string fileName, string argString)
         {
+            fileName = S.FullPath(fileName);
             if (!File.Exists(fileName)) return false;
             List<Item> items = ModelDocument.Read(fileName);
             string ext = Path.GetExtension(fileName).ToLowerInvariant();
