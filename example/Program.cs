@@ -35,6 +35,12 @@ static class Program
 
     static int Main(string[] args)
     {
+        // "example platform <settings>" serves the platform stand-in (stubs/Platform.cs) until stopped.
+        if (args.Length == 2 && args[0] == "platform")
+        {
+            new Platform.PlatformServer(args[1]).Serve();
+            return 0;
+        }
         if (args.Length < 3)
         {
             Console.Error.WriteLine("usage: example <class> <method>[+<method>...] <document> [<setter or field>=<value> ...]");

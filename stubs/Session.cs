@@ -191,7 +191,12 @@ namespace SolidWorks.Interop.sldworks
         {
             StandInDocumentSpecification spec = (StandInDocumentSpecification)specification;
             int errors = 0, warnings = 0;
-            string path = S.FullPath(spec.FileName);
+            // A platform object (no file name, a PLMID) opens from the working directory (else the
+            // current one): the document there whose name ends in the PLMID.
+            string plmid = ((StandInPLMObjectSpecification)spec.PLMObjectSpecification).PLMID;
+            string name = spec.FileName != "" || string.IsNullOrEmpty(plmid) ? spec.FileName : Directory.GetFiles(S.WorkingDirectory == "" ? "." : S.WorkingDirectory)
+                .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).EndsWith(plmid) && ModelDocument.TypeOf(f, new List<Item>()) != 0) ?? "";
+            string path = name == "" ? "" : S.FullPath(name);
             return File.Exists(path) ? OpenDoc6(path, ModelDocument.TypeOf(path, ModelDocument.Read(path)), 0, "", ref errors, ref warnings) : null;
         }
 
