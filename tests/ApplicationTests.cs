@@ -67,5 +67,27 @@ namespace swBackOfficeTask.Tests
                 Assert.DoesNotContain("Failed", File.ReadAllText(ws.File("TraceLog.log")));
             }
         }
+
+        [Fact]
+        public void Discrepancies_are_journaled_in_the_value_and_pixel_layouts_and_written_to_a_file()
+        {
+            using (var ws = new Workspace())
+            {
+                string type = "Mass", ret = "Mass differs", unit = "kg", msg = "'*** WARNING - ", text = "";
+                object value = 1.5, baseline = 1.25;
+                int pid = 0;
+                bool multi = false;
+                JournalErrors.ErrorToJournal(ref type, ref value, ref baseline, ref ret, ref unit, ref pid, ref multi, ref msg);
+                type = "Pixel Compare";
+                text = "sheet 1";
+                JournalErrors.ErrorToJournal(ref type, ref value, ref baseline, ref ret, ref unit, ref pid, ref multi, ref msg, ref text);
+                Assert.Equal("\n'*** WARNING - Mass\n'*** Mass differs\n'*** New = 1.5 kg\n'*** BaseLine = 1.25 kg\n\n\n'*** WARNING - Pixel Compare\n'*** Mass differs    kg    sheet 1\n\n",
+                    ws.Journal.Replace("\r", ""));
+
+                string perfType = "Rebuild", perf = "12", baseLine = "10", units = "s", file = ws.File("perf.log");
+                new clsApplication().SimpleWriteError(ref perfType, ref perf, ref baseLine, ref ret, ref units, ref file);
+                Assert.Equal("\n'*** WARNING - Rebuild\n'*** Mass differs\n'*** New = 12 s\n'*** BaseLine = 10 s\n\n", ws.Read("perf.log").Replace("\r", ""));
+            }
+        }
     }
 }
