@@ -318,8 +318,7 @@ namespace swBackOfficeTask
                 
 				FailureReport = WorkingDir + @"\" + "DesignCheckerReport.txt";
 				
-                Type type = Type.GetTypeFromProgID("Scripting.FileSystemObject");
-                object o = Activator.CreateInstance(type);
+                object o = Microsoft.VisualBasic.Interaction.CreateObject("Scripting.FileSystemObject");
                 o = null;
                 
 				// The summary file goes to the working directory, but is only written when the

@@ -563,7 +563,7 @@ namespace swBackOfficeTask
             string functionReturnValue = null;
             // This keeps the trailing backslash, so "C:\out\a.avi" gives "C:\out\". A path with no
             // backslash gives LastIndexOf -1, and adding 1 returns an empty string.
-            functionReturnValue = sPath.Substring(0, sPath.LastIndexOf("\\") + 1);
+            functionReturnValue = sPath.Substring(0, sPath.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar }) + 1);
             return functionReturnValue;
         }
 

@@ -434,7 +434,7 @@ namespace SolidWorks.Interop.sldworks
 
         public object GetMotionStudyManager()
         {
-            return null;
+            return new StandInMotionStudyManager(doc);
         }
     }
 }

@@ -20,6 +20,12 @@ namespace SolidWorks.Interop.sldworks
             get { return current ?? (current = new Session()); }
         }
 
+        // The session starts as an installed CAD system does: its add-ins are registered.
+        Session()
+        {
+            StandInAddIns.Register();
+        }
+
         public const string Revision = "33.1.0";
         public const int FileVersion = 33000;
 
@@ -33,6 +39,7 @@ namespace SolidWorks.Interop.sldworks
         internal bool EditingTemplate;
         internal string WorkingDirectory = "";
         internal int FrameState;
+        internal readonly HashSet<string> LoadedAddIns = new HashSet<string>();
         int untitled;
 
         /// <summary>The journal: $SW_STANDIN_JOURNAL, else swStandIn.swj in the temp folder.</summary>
@@ -354,7 +361,7 @@ namespace SolidWorks.Interop.sldworks
 
         public int LoadAddIn(string fileName)
         {
-            return string.IsNullOrEmpty(fileName) || !File.Exists(fileName) ? -1 : 0;
+            return StandInAddIns.Load(S, fileName);
         }
 
         public int UnloadAddIn(string fileName)
@@ -364,7 +371,7 @@ namespace SolidWorks.Interop.sldworks
 
         public object GetAddInObject(string clsid)
         {
-            return null;
+            return StandInAddIns.Get(S, clsid);
         }
 
         public string RevisionNumber()
