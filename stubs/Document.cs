@@ -199,11 +199,11 @@ namespace SolidWorks.Interop.sldworks
             if (string.IsNullOrEmpty(path)) return (int)swFileSaveError_e.swFileNameEmpty;
             if (path.Contains("@")) return (int)swFileSaveError_e.swFileNameContainsAtSign;
             if (ReadOnly || (File.Exists(path) && (File.GetAttributes(path) & FileAttributes.ReadOnly) != 0)) return (int)swFileSaveError_e.swReadOnlySaveError;
-            string version = Session.GetLatestSupportedFileVersion().ToString();
+            string version = Session.FileVersion.ToString();
             if (Value("version") != version)
             {
                 SetValue("version", version);
-                Items.Add(new Item("history", Session.VersionName));
+                Items.Add(new Item("history", Session.Revision));
             }
             File.WriteAllLines(path, Items.Select(i => i.Key + "=" + i.Value));
             return 0;

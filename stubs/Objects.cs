@@ -84,27 +84,22 @@ namespace SolidWorks.Interop.sldworks
         /// <summary>The root of an assembly's components ("component=path" items); none for a part.</summary>
         public object GetRootComponent()
         {
-            return doc is AssemblyDocument ? new StandInComponent(doc.Session, doc.PathName, doc.Values("component").ToList()) : null;
+            return doc is AssemblyDocument ? new StandInComponent(doc.Values("component").ToList()) : null;
         }
     }
 
     public class StandInComponent : LateBound
     {
-        readonly Session session;
         readonly List<string> children;
 
-        public StandInComponent(Session session, string path, List<string> children)
+        public StandInComponent(List<string> children)
         {
-            this.session = session;
             this.children = children;
-            Name = Path.GetFileNameWithoutExtension(path);
         }
-
-        public string Name { get; private set; }
 
         public object[] GetChildren()
         {
-            return children.Select(path => (object)new StandInComponent(session, path, new List<string>())).ToArray();
+            return children.Select(path => (object)new StandInComponent(new List<string>())).ToArray();
         }
     }
 

@@ -53,16 +53,6 @@ namespace SolidWorks.Interop.sldworks
             File.AppendAllText(JournalPath, line + Environment.NewLine);
         }
 
-        internal int GetLatestSupportedFileVersion()
-        {
-            return FileVersion;
-        }
-
-        internal string VersionName
-        {
-            get { return Revision; }
-        }
-
         internal string NextTitle(string prefix)
         {
             return prefix + (++untitled);
@@ -388,7 +378,7 @@ namespace SolidWorks.Interop.sldworks
 
         public int GetLatestSupportedFileVersion()
         {
-            return S.GetLatestSupportedFileVersion();
+            return Session.FileVersion;
         }
 
         // A document's dependencies are its components and references, as (name, path) pairs.
