@@ -31,6 +31,12 @@ namespace SolidWorks.Interop.sldworks
             return index < fields.Length ? fields[index] : "";
         }
 
+        /// <summary>A numeric field; an empty one reads as 0.</summary>
+        public double Number(int index)
+        {
+            return Field(index) == "" ? 0 : double.Parse(Field(index), CultureInfo.InvariantCulture);
+        }
+
         public void SetField(int index, string value)
         {
             List<string> fields = Value.Split('|').ToList();

@@ -33,7 +33,7 @@ namespace SolidWorks.Interop.sldworks
 
         public int GetErrorCode()
         {
-            return item.Field(2) == "" ? 0 : int.Parse(item.Field(2), CultureInfo.InvariantCulture);
+            return (int)item.Number(2);
         }
 
         internal bool IsWarning
@@ -149,14 +149,9 @@ namespace SolidWorks.Interop.sldworks
             this.item = item;
         }
 
-        static double Number(string text)
-        {
-            return text == "" ? 0 : double.Parse(text, CultureInfo.InvariantCulture);
-        }
-
         internal static bool At(Item view, double x, double y)
         {
-            return Math.Abs(Number(view.Field(2)) - x) < 1e-6 && Math.Abs(Number(view.Field(3)) - y) < 1e-6;
+            return Math.Abs(view.Number(2) - x) < 1e-6 && Math.Abs(view.Number(3) - y) < 1e-6;
         }
 
         public string GetName()
@@ -174,23 +169,23 @@ namespace SolidWorks.Interop.sldworks
 
         public object[] Position
         {
-            get { return new object[] { Number(item.Field(2)), Number(item.Field(3)) }; }
+            get { return new object[] { item.Number(2), item.Number(3) }; }
         }
 
         public object[] GetOutline()
         {
-            double x = Number(item.Field(2)), y = Number(item.Field(3));
+            double x = item.Number(2), y = item.Number(3);
             return new object[] { x - 0.05, y - 0.05, x + 0.05, y + 0.05 };
         }
 
         public object[] GetXform()
         {
-            return new object[] { Number(item.Field(2)), Number(item.Field(3)), 1.0 };
+            return new object[] { item.Number(2), item.Number(3), 1.0 };
         }
 
         public int GetDisplayMode()
         {
-            return (int)Number(item.Field(4));
+            return (int)item.Number(4);
         }
 
         public bool GetDisplayEdgesInShadedMode()
@@ -253,12 +248,12 @@ namespace SolidWorks.Interop.sldworks
 
         public int Check2()
         {
-            return item.Field(1) == "" ? 0 : int.Parse(item.Field(1), CultureInfo.InvariantCulture);
+            return (int)item.Number(1);
         }
 
         public int GetEdgeCount()
         {
-            return item.Field(0) == "" ? 0 : int.Parse(item.Field(0), CultureInfo.InvariantCulture);
+            return (int)item.Number(0);
         }
     }
 
@@ -370,7 +365,7 @@ namespace SolidWorks.Interop.sldworks
             componentPathNames = references.Select(r => (object)doc.PathName).ToArray();
             features = references.Select(r => (object)"").ToArray();
             dataTypes = references.Select(r => (object)"").ToArray();
-            status = references.Select(r => r.Field(1) == "" ? 0 : int.Parse(r.Field(1), CultureInfo.InvariantCulture)).ToArray();
+            status = references.Select(r => (int)r.Number(1)).ToArray();
             referenceEntities = references.Select(r => (object)"").ToArray();
             featureComponents = references.Select(r => (object)"").ToArray();
             configOption = 0;
