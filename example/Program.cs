@@ -6,9 +6,9 @@
 //
 // A setter with several parameters takes its values ','-separated; a string[] value is
 // ';'-separated and handed on with 50 entries, as the scheduler hands token lists. A class
-// without SetSolidWorks (clsApplication) works on the active document, so the document is opened
-// first. Method parameters are filled by name from the pairs, else the session, the document and
-// the error string.
+// without SetSolidWorks (clsApplication, JournalErrors) works on the active document, so the
+// document is opened first. Method parameters are filled by name from the pairs, else the session,
+// the document and the error string.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,6 +33,13 @@ static class Program
         return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
+    // Of a method's overloads (JournalErrors.ErrorToJournal), the one that the pairs fill best.
+    static MethodInfo Method(Type type, string name, Dictionary<string, string> pairs)
+    {
+        return type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name)
+            .OrderBy(m => m.GetParameters().Count(p => !pairs.ContainsKey(p.Name))).ThenByDescending(m => m.GetParameters().Length).First();
+    }
+
     static int Main(string[] args)
     {
         // "example platform <settings>" serves the platform stand-in (stubs/Platform.cs) until stopped.
@@ -49,7 +56,7 @@ static class Program
         string document = Path.GetFullPath(args[2]);
         Dictionary<string, string> pairs = args.Skip(3).ToDictionary(a => a.Substring(0, a.IndexOf('=')), a => a.Substring(a.IndexOf('=') + 1));
         Type type = typeof(swBackOfficeTask.modMainClassMod).Assembly.GetType("swBackOfficeTask." + args[0], true);
-        object task = Activator.CreateInstance(type, true);
+        object task = type.IsAbstract ? null : Activator.CreateInstance(type, true);
         SldWorks swApp = (SldWorks)Interaction.CreateObject("SldWorks.Application");
         const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
@@ -78,7 +85,7 @@ static class Program
             {
                 field.SetValue(task, Value(pair.Value, field.FieldType));
             }
-            else if (!args[1].Split('+').Any(m => type.GetMethod(m, flags).GetParameters().Any(p => p.Name == pair.Key)))
+            else if (!args[1].Split('+').Any(m => Method(type, m, pairs).GetParameters().Any(p => p.Name == pair.Key)))
             {
                 throw new ArgumentException(args[0] + " has no setter, field or parameter " + pair.Key);
             }
@@ -86,7 +93,7 @@ static class Program
 
         foreach (string name in args[1].Split('+'))
         {
-            MethodInfo method = type.GetMethod(name, flags);
+            MethodInfo method = Method(type, name, pairs);
             ParameterInfo[] parameters = method.GetParameters();
             object[] values = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)

@@ -783,7 +783,7 @@ namespace swBackOfficeTask
 			// rather than from an earlier run.
 			lngStart = 0;
 			lngEnd = 0;
-			lngStart = timeGetTime();
+			lngStart = Environment.TickCount;
 		}
 
 		public string StopTimer()
@@ -791,7 +791,7 @@ namespace swBackOfficeTask
 			try
 			{
 				string PropertiesTimeResult = null;
-				lngEnd = timeGetTime();
+				lngEnd = Environment.TickCount;
 				// timeGetTime counts milliseconds and can wrap. When the end reading is smaller
 				// than the start, the elapsed time is taken as end + (65535 - start). For example,
 				// start 65000 and end 100 give 100 + 535 = 635.

@@ -55,7 +55,7 @@ namespace SolidWorks.Interop.sldworks
         internal bool ReadOnly;
         internal string ActiveConfigurationName;
         internal string CurrentSheetName;
-        readonly Stack<List<Tuple<Item, string, string>>> undo = new Stack<List<Tuple<Item, string, string>>>();
+        readonly Stack<Tuple<string, List<Tuple<Item, string, string>>>> undo = new Stack<Tuple<string, List<Tuple<Item, string, string>>>>();
         DocumentExtension extension;
         StandInModelView activeView;
         StandInPageSetup pageSetup;
@@ -112,17 +112,18 @@ namespace SolidWorks.Interop.sldworks
             else item.Value = value;
         }
 
-        /// <summary>Keeps the items and their values so that EditUndo can bring them back.</summary>
+        /// <summary>Keeps the current sheet, the items and their values so that EditUndo can bring them back.</summary>
         internal void Remember()
         {
-            undo.Push(Items.Select(i => Tuple.Create(i, i.Key, i.Value)).ToList());
+            undo.Push(Tuple.Create(CurrentSheetName, Items.Select(i => Tuple.Create(i, i.Key, i.Value)).ToList()));
         }
 
         public void EditUndo(int steps)
         {
             for (int n = 0; n < steps && undo.Count > 0; n++)
             {
-                Items = undo.Pop().Select(t => { t.Item1.Key = t.Item2; t.Item1.Value = t.Item3; return t.Item1; }).ToList();
+                CurrentSheetName = undo.Peek().Item1;
+                Items = undo.Pop().Item2.Select(t => { t.Item1.Key = t.Item2; t.Item1.Value = t.Item3; return t.Item1; }).ToList();
             }
         }
 

@@ -31,10 +31,11 @@ namespace swBackOfficeTask.Tests
         {
             using (var ws = new Workspace())
             {
-                ws.Doc("samples/appComm/swconst.bas", "Public Enum swAnnotationType_e", "\tswDatumTag = 2", "\tswNote = 6", "End Enum");
                 clsApplication app = Open(ws, ws.Doc("plate.SLDDRW", "sheet=Sheet1", "view=Sheet1|Drawing View1|0.1|0.1|2|a.SLDPRT",
                     "view=Sheet1|Drawing View2|0.2|0.1|2|a.SLDPRT", "feature=Sheet Format1|SheetFormat|0",
                     "annotation=Sheet1|6", "annotation=Drawing View1|6", "annotation=Drawing View2|2"), 3);
+                // The stand-in installation (the test's folder) ships samples/appComm/swconst.bas.
+                app.SWPath = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
                 Assert.Equal(0, app.Features());
                 string journal = ws.Journal;
                 Assert.Contains("'      SheetFormat    Qty: 1", journal);
@@ -45,7 +46,7 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
-        public void View_checks_and_configuration_walk_leave_the_documents_as_they_were()
+        public void View_checks_leave_drawings_with_and_without_views_as_they_were()
         {
             using (var ws = new Workspace())
             {
@@ -53,18 +54,86 @@ namespace swBackOfficeTask.Tests
                     "view=Sheet1|Drawing View2|0.2|0.1|2|a.SLDPRT"), 3);
                 var drawing = (DrawingDoc)ws.App.ActiveDoc;
                 Assert.Equal(0, app.ViewCutPaste());
+                app.InsertBOM();
                 Assert.Equal(0, app.CreateSectionView());
-                Assert.Equal(0, app.ActivateSheets());
                 Assert.Equal(new[] { "Sheet1" }, drawing.GetSheetNames());
                 var firstView = (View)((View)drawing.GetFirstView()).GetNextView();
                 Assert.NotNull(firstView.GetNextView());
                 Assert.Null(((View)firstView.GetNextView()).GetNextView());
 
-                Open(ws, ws.Doc("a.SLDPRT", "configuration=A", "configuration=B"), 1);
+                Open(ws, ws.Doc("bare.SLDDRW", "sheet=Sheet1"), 3);
+                Assert.Equal(0, app.ViewCutPaste());
+                Assert.Equal(0, app.CreateSectionView());
+                Assert.Equal(new[] { "Sheet1" }, ((DrawingDoc)ws.App.ActiveDoc).GetSheetNames());
+                string log = File.ReadAllText(ws.File("TraceLog.log"));
+                Assert.Contains("InsertBOM - Exit", log);
+                Assert.DoesNotContain("Failed", log);
+            }
+        }
+
+        [Fact]
+        public void Sheet_walk_and_sheet_bitmaps_end_on_the_sheet_and_in_the_mode_they_started_in()
+        {
+            using (var ws = new Workspace())
+            {
+                clsApplication app = Open(ws, ws.Doc("plate.SLDDRW", "sheet=Sheet1", "sheet=Sheet2"), 3);
+                dynamic drawing = ws.App.ActiveDoc;
+                drawing.ActivateSheet("Sheet2");
+                drawing.EditTemplate();
+                Assert.Equal(0, app.ActivateSheets());
+                Assert.False(drawing.GetEditSheet());
+                string prefix = ws.File("sheet");
+                app.GetBMPInSheets(ref prefix);
+                Assert.Equal("Sheet2", drawing.GetCurrentSheet().GetName());
+                foreach (string bmp in new[] { "sheet1.BMP", "sheet2.BMP" })
+                {
+                    using (var image = new System.Drawing.Bitmap(ws.File(bmp))) Assert.Equal(new System.Drawing.Size(400, 400), image.Size);
+                }
+            }
+        }
+
+        [Fact]
+        public void Configuration_walks_end_in_the_active_configuration_when_it_is_not_the_first()
+        {
+            using (var ws = new Workspace())
+            {
+                clsApplication app = Open(ws, ws.Doc("a.SLDPRT", "configuration=A", "configuration=B", "configuration=C",
+                    "feature=Cut1|Cut|2|0|C", "body=4|0"), 1);
                 ModelDoc2 part = ws.App.ActiveDoc;
-                Assert.Equal(0, new clsApplication { ResultPath = ws.Dir }.ActivateConfigs());
-                Assert.Equal("A", ((Configuration)part.GetActiveConfiguration()).Name);
-                Assert.DoesNotContain("Failed", File.ReadAllText(ws.File("TraceLog.log")));
+                part.ShowConfiguration2("B");
+                Assert.Equal(0, app.ActivateConfigs());
+                Assert.Equal("B", ((Configuration)part.GetActiveConfiguration()).Name);
+                Assert.True(app.FailedFeatInCongs(ws.Dir));
+                Assert.Equal("B", ((Configuration)part.GetActiveConfiguration()).Name);
+                Assert.Equal("3", ws.Read("SWBackOfficePartAssemblyConfigCount.dat").Trim());
+                string[] blocks = File.ReadAllLines(ws.File("SWBackOfficePartAssembly.dat"));
+                Assert.Equal(new[] { "A", "**", "C", "*Cut1;*" }, new[] { blocks[0], blocks[2], blocks[32], blocks[34] });
+            }
+        }
+
+        [Fact]
+        public void Timer_reports_the_milliseconds_between_start_and_stop()
+        {
+            var app = new clsApplication();
+            app.StartTimer();
+            System.Threading.Thread.Sleep(50);
+            string change = app.StopTimer();
+            Assert.StartsWith("Timer Change = ", change);
+            Assert.InRange(int.Parse(change.Substring(15)), 40, 5000);
+        }
+
+        [Fact]
+        public void Headers_are_centred_between_dash_rules_unless_longer_than_45_characters()
+        {
+            using (var ws = new Workspace())
+            {
+                int pid = 0;
+                bool multi = false;
+                string header = new string('H', 46);
+                JournalErrors.WarningHeaderToJournal(ref pid, ref multi);
+                JournalErrors.MessageHeaderToJournal(ref header, ref pid, ref multi);
+                string rule = "'   ---------------------------------------------";
+                Assert.Equal(string.Join("\n", "", rule, "'                    Warning (ST)", rule, "", rule, "'   " + header, rule, ""), ws.Journal.Replace("\r", ""));
             }
         }
 
