@@ -20,6 +20,8 @@ using SolidWorks.Interop.sldworks;
 
 static class Program
 {
+    const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
     static object Value(string text, Type type)
     {
         if (type.IsByRef) type = type.GetElementType();
@@ -36,7 +38,7 @@ static class Program
     // Of a method's overloads (JournalErrors.ErrorToJournal), the one that the pairs fill best.
     static MethodInfo Method(Type type, string name, Dictionary<string, string> pairs)
     {
-        return type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name)
+        return type.GetMethods(flags).Where(m => m.Name == name)
             .OrderBy(m => m.GetParameters().Count(p => !pairs.ContainsKey(p.Name))).ThenByDescending(m => m.GetParameters().Length).First();
     }
 
@@ -58,7 +60,6 @@ static class Program
         Type type = typeof(swBackOfficeTask.modMainClassMod).Assembly.GetType("swBackOfficeTask." + args[0], true);
         object task = type.IsAbstract ? null : Activator.CreateInstance(type, true);
         SldWorks swApp = (SldWorks)Interaction.CreateObject("SldWorks.Application");
-        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         MethodInfo setSolidWorks = type.GetMethod("SetSolidWorks");
         if (setSolidWorks != null)

@@ -122,8 +122,9 @@ namespace SolidWorks.Interop.sldworks
         {
             for (int n = 0; n < steps && undo.Count > 0; n++)
             {
-                CurrentSheetName = undo.Peek().Item1;
-                Items = undo.Pop().Item2.Select(t => { t.Item1.Key = t.Item2; t.Item1.Value = t.Item3; return t.Item1; }).ToList();
+                Tuple<string, List<Tuple<Item, string, string>>> step = undo.Pop();
+                CurrentSheetName = step.Item1;
+                Items = step.Item2.Select(t => { t.Item1.Key = t.Item2; t.Item1.Value = t.Item3; return t.Item1; }).ToList();
             }
         }
 
