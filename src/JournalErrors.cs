@@ -44,7 +44,7 @@ namespace swBackOfficeTask
                     // When MultiSession is set, the running session is found by process id. On
                     // failure the catch clears the object and the method returns with nothing
                     // written.
-                    objSwApp = modMainClassMod.MyCreateObj((short)glbProcessID);
+                    objSwApp = modMainClassMod.MyCreateObj(glbProcessID);
                     whereAmI = "Err_ErrorToJournal";
                 }
 
@@ -178,7 +178,7 @@ namespace swBackOfficeTask
                 if (MultiSession)
                 {
                     whereAmI = "Err_MyCreateObject";
-                    objSwApp = modMainClassMod.MyCreateObj((short)glbProcessID);
+                    objSwApp = modMainClassMod.MyCreateObj(glbProcessID);
                     whereAmI = "Err_ErrorToJournal";
                 }
 

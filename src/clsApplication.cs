@@ -75,7 +75,7 @@ namespace swBackOfficeTask
 				if (MultiSession)
 				{
 					errStep = "Err_MyCreateObject";
-					swApp = (SldWorks)modMainClassMod.MyCreateObj((short)glbProcessID);
+					swApp = (SldWorks)modMainClassMod.MyCreateObj(glbProcessID);
 					errStep = "Err_ActivateSheets";
 				}
 				if (swApp == null)
@@ -170,7 +170,7 @@ namespace swBackOfficeTask
 				if (MultiSession)
 				{
 					errStep = "Err_MyCreateObject";
-					swApp = modMainClassMod.MyCreateObj((short)glbProcessID);
+					swApp = modMainClassMod.MyCreateObj(glbProcessID);
 					errStep = "Err_ActivateSheets";
 				}
 				if (swApp == null)
@@ -248,7 +248,7 @@ namespace swBackOfficeTask
 				if (MultiSession)
 				{
 					strErrStep = "Err_MyCreateObject";
-					iSwApp = (SldWorks)modMainClassMod.MyCreateObj((short)glbProcessID);
+					iSwApp = (SldWorks)modMainClassMod.MyCreateObj(glbProcessID);
 					strErrStep = "Err_ActivateConfigs";
 				}
 				if (iSwApp == null)
@@ -549,7 +549,7 @@ namespace swBackOfficeTask
 				WriteTraceLog(ref ErrMsg);
 				if (MultiSession)
 				{
-					swApp = modMainClassMod.MyCreateObj((short)glbProcessID);
+					swApp = modMainClassMod.MyCreateObj(glbProcessID);
 				}
 				if (swApp == null)
 				{
@@ -662,7 +662,7 @@ namespace swBackOfficeTask
 				if (MultiSession)
 				{
 					errStep = "Err_MyCreateObject";
-					swApp = modMainClassMod.MyCreateObj((short)glbProcessID);
+					swApp = modMainClassMod.MyCreateObj(glbProcessID);
 					errStep = "Err_CompCount";
 				}
 				if (swApp == null)

@@ -28,7 +28,7 @@ namespace swBackOfficeTask {
             try {
                 if (MultiSession == true) {
                     ErrorRoutine = "Err_MyCreateObject";
-                    swApp = modMainClassMod.MyCreateObj((Int16)glbProcessID);
+                    swApp = modMainClassMod.MyCreateObj(glbProcessID);
                     ErrorRoutine = null;
                 }
 
@@ -108,7 +108,7 @@ namespace swBackOfficeTask {
             try {
                 if (MultiSession == true) {
                     ErrorRoutine = "Err_MyCreateObject";
-                    swApp = modMainClassMod.MyCreateObj((Int16)glbProcessID);
+                    swApp = modMainClassMod.MyCreateObj(glbProcessID);
                     ErrorRoutine = null;
                 }
 
@@ -174,7 +174,7 @@ namespace swBackOfficeTask {
             try {
                 if (MultiSession == true) {
                     ErrorRoutine = "Err_MyCreateObject";
-                    swApp = modMainClassMod.MyCreateObj((Int16)glbProcessID);
+                    swApp = modMainClassMod.MyCreateObj(glbProcessID);
                     ErrorRoutine = null;
                 }
 

@@ -42,7 +42,7 @@ namespace swBackOfficeTask
 					// IRT marks the connection step so the catch can tell a connection failure
 					// from any other error.
 					IRT = "Err_MyCreateObject";
-					X = modMainClassMod.MyCreateObj((Int16) glbProcessID);
+					X = modMainClassMod.MyCreateObj(glbProcessID);
 					IRT = "";
 				}
 				

@@ -109,7 +109,7 @@ namespace swBackOfficeTask
         public static extern int GetWindowRect(int hwnd, ref RECT lpRect);
 
         [DllImport("swutils.dll", EntryPoint = "GetSolidWorksObjByPID", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-        public static extern object MyCreateObj(short ProcId);
+        public static extern object MyCreateObj(int ProcId);
 
         [DllImport("kernel32", EntryPoint = "RtlMoveMemory", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
         public static extern void CopyMemory(ref Byte pDest, ref Byte pSource, int ByteLen);
@@ -152,7 +152,7 @@ namespace swBackOfficeTask
         }
 
         [DllImport("shell32.dll", EntryPoint = "SHGetPathFromIDListA", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-        public static extern int SHGetPathFromIDList(int pidl, string pszPath);
+        public static extern int SHGetPathFromIDList(int pidl, System.Text.StringBuilder pszPath);
 
         [DllImport("shell32.dll", EntryPoint = "SHBrowseForFolderA", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
         public static extern int SHBrowseForFolder(ref BROWSEINFO lpBrowseInfo);
@@ -178,8 +178,8 @@ namespace swBackOfficeTask
 
         public struct POINTAPI
         {
-            public short x;
-            public short y;
+            public int x;
+            public int y;
         }
 
         public struct RECT
@@ -199,19 +199,22 @@ namespace swBackOfficeTask
         public string BrowseForFolder(ref object szPrompt)
         {
             BROWSEINFO udtBI = default(BROWSEINFO);
-            string lpBuffer = null;
+            System.Text.StringBuilder lpBuffer = null;
 
-            // The buffer is pre-filled with 512 spaces so the shell has room to write the path.
-            // Trimming spaces afterwards recovers the chosen folder.
-            lpBuffer = new string(' ', 512);
+            // The buffer holds 512 characters so the shell has room to write the path. A cancelled
+            // dialog leaves it empty.
+            lpBuffer = new System.Text.StringBuilder(512);
             szPrompt = Convert.ToString(szPrompt);
             udtBI.hOwner = 0;
             udtBI.pidlRoot = 0;
             udtBI.lpszTitle = szPrompt.ToString();
             udtBI.ulFlags = modMainClassMod.BIF_RETURNONLYFSDIRS;
-            modMainClassMod.SHGetPathFromIDList(modMainClassMod.SHBrowseForFolder(ref udtBI), lpBuffer);
+            int pidl = modMainClassMod.SHBrowseForFolder(ref udtBI);
+            modMainClassMod.SHGetPathFromIDList(pidl, lpBuffer);
+            // The shell allocates the item list with the task allocator; the caller frees it.
+            Marshal.FreeCoTaskMem(new IntPtr(pidl));
 
-            return lpBuffer.Trim(' ');
+            return lpBuffer.ToString().Trim(' ');
         }
 
         /// <summary>
