@@ -122,8 +122,9 @@ namespace swBackOfficeTask
 							dname = Feat.GetType();
 							fname = sTable[dname];
 							
-							// Annotation types with an empty name in the table are not counted.
-							if (fname.ToString() != "")
+							// Annotation types missing from the table or with an empty name there are
+							// not counted.
+							if (Convert.ToString(fname) != "")
 							{
 								if (cTable.Contains(fname))
 								{

@@ -18,6 +18,7 @@ namespace swBackOfficeTask
         {
             object functionReturnValue = null;
             modMainClassMod System = new modMainClassMod();
+            short cb = 0;
 
             try
             {
@@ -27,7 +28,7 @@ namespace swBackOfficeTask
                 int P = 0;
                 short slashCount = 0;
                 
-                short cb = Convert.ToInt16(FileSystem.FreeFile());
+                cb = Convert.ToInt16(FileSystem.FreeFile());
 
                 // Path two levels above SWPath
                 short idx = (short)((SWPath == null ? 0 : SWPath.Length) - 1);
@@ -67,18 +68,16 @@ namespace swBackOfficeTask
                 {
                     FileSystem.FileOpen(cb, resolvedPath, OpenMode.Input, OpenAccess.Default, OpenShare.Default, -1);
                     
-                    // The read uses file number 1, not cb, so it only lines up with the opened
-                    // file when FreeFile handed out 1.
-                    while (!FileSystem.EOF(1))
+                    while (!FileSystem.EOF(cb))
                     {
-                        templine = FileSystem.LineInput(1);
+                        templine = FileSystem.LineInput(cb);
                         
                         // This is a plain substring match, so any earlier line that merely
                         // contains enumStr also starts a block.
                         if (templine.IndexOf(enumStr) + 1 > 0)
                         {
                             // Found the start! Now read until the end.
-                            templine = FileSystem.LineInput(1);
+                            templine = FileSystem.LineInput(cb);
                             // Reaching end of file before "End Enum" makes LineInput throw. The
                             // catch then logs and returns 1.
                             while (templine.IndexOf("End Enum") + 1 == 0)
@@ -106,7 +105,7 @@ namespace swBackOfficeTask
                                     if (!enumDict.Contains(P))
                                         enumDict.Add(P, @out);
                                 }
-                                templine = FileSystem.LineInput(1);
+                                templine = FileSystem.LineInput(cb);
                             }
                         }
                     }
@@ -121,13 +120,13 @@ namespace swBackOfficeTask
                     functionReturnValue = 1;
                 }
                 
-                // This is only reached on the normal path. When an exception is thrown, the file
-                // stays open.
+                // The catch closes the file when an exception is thrown.
                 FileSystem.FileClose(cb);
                 return functionReturnValue;
             }
             catch
             {
+                FileSystem.FileClose(cb);
                 // Every failure, including a missing "End Enum" or a malformed line, is reported
                 // with this one message.
                 string tempStr3 = string.Format("Failed to load Dictionary: {0}", enumStr);

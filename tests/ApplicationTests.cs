@@ -46,6 +46,19 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
+        public void Features_leaves_out_annotation_types_the_constants_file_does_not_name()
+        {
+            using (var ws = new Workspace())
+            {
+                clsApplication app = Open(ws, ws.Doc("a.SLDPRT", "feature=Boss1|Extrusion|0", "annotation=|19", "annotation=|6"), 1);
+                app.SWPath = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+                Assert.Equal(0, app.Features());
+                Assert.Contains("'      Extrusion    Qty: 1", ws.Journal);
+                Assert.Contains("'      Note     Qty: 1", ws.Journal);
+            }
+        }
+
+        [Fact]
         public void View_checks_leave_drawings_with_and_without_views_as_they_were()
         {
             using (var ws = new Workspace())
