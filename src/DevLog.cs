@@ -22,6 +22,7 @@ namespace swBackOfficeTask
                     info += " " + ex.InnerException.InnerException.Message;
                 }
             }
+            WriteLine(info);
 
         }
         /// <summary>
@@ -43,9 +44,19 @@ namespace swBackOfficeTask
 
             if (regDevKey != null)
             {
-                // A missing value converts to false; a value that is not a boolean throws.
-                isEnableLogDev = System.Convert.ToBoolean(regDevKey.GetValue("sldDevLog"));
-                regDevKey.Close();
+                try
+                {
+                    // A missing value converts to false, a number or numeric string is true unless
+                    // it is zero, and a value that is neither a boolean nor a number leaves it false.
+                    isEnableLogDev = Microsoft.VisualBasic.CompilerServices.Conversions.ToBoolean(regDevKey.GetValue("sldDevLog"));
+                }
+                catch
+                {
+                }
+                finally
+                {
+                    regDevKey.Close();
+                }
             }
 
             return isEnableLogDev;

@@ -1,4 +1,5 @@
 using System.IO;
+using Microsoft.Win32;
 using SolidWorks.Interop.sldworks;
 using Xunit;
 
@@ -133,6 +134,27 @@ namespace swBackOfficeTask.Tests
             string change = app.StopTimer();
             Assert.StartsWith("Timer Change = ", change);
             Assert.InRange(int.Parse(change.Substring(15)), 40, 5000);
+        }
+
+        [Fact]
+        public void Dev_log_flag_stored_as_a_number_string_turns_logging_on()
+        {
+            // The class reads the flag once; reading it first keeps the rest of the run as it was.
+            bool logging = DevLog.isEnabledLogDev;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\SolidWorks\SolidWorks 2026\General"))
+            {
+                object before = key.GetValue("sldDevLog");
+                key.SetValue("sldDevLog", "1");
+                try
+                {
+                    Assert.True(DevLog.GetValueLogDev());
+                }
+                finally
+                {
+                    if (before == null) key.DeleteValue("sldDevLog"); else key.SetValue("sldDevLog", before);
+                }
+            }
+            Assert.Equal(logging, DevLog.isEnabledLogDev);
         }
 
         [Fact]
