@@ -78,7 +78,7 @@ namespace swBackOfficeTask
 
                 return;
             }
-            catch
+            catch (Exception ex)
             {
                 // Only the two known steps are handled. Any other value rethrows, though whereAmI
                 // is always one of them once the try has started.
@@ -86,9 +86,9 @@ namespace swBackOfficeTask
                 {
                     case "Err_ErrorToJournal":
                         {
-                            // Failures while writing show the VB Err description in a modal box,
+                            // Failures while writing show the exception's message in a modal box,
                             // which halts an unattended batch until someone dismisses it.
-                            MessageBox.Show(Information.Err().Description);
+                            MessageBox.Show(ex.Message);
                             break;
                         }
 
@@ -131,9 +131,9 @@ namespace swBackOfficeTask
                 FileSystem.PrintLine(iTextFile, "'*** BaseLine = " + PropertyBaseLine.ToString() + " " + unit);
                 FileSystem.PrintLine(iTextFile, "");
             }
-            catch
+            catch (Exception ex)
             {
-                MessageBox.Show(Information.Err().Description);
+                MessageBox.Show(ex.Message);
             }
             finally
             {

@@ -128,16 +128,18 @@ namespace swBackOfficeTask
 			catch
 			{
 				// The step name recorded before the failing call decides the outcome. A failure
-				// while attaching to a session returns quietly, a known step is logged, and
-				// anything else, including a null step, is rethrown.
+				// while attaching to a session returns false quietly, a known step is logged and
+				// returns false, and anything else, including a null step, is rethrown.
 				switch (errStep)
 				{
 					case "Err_MyCreateObject":
 						swApp = null;
+						result = false;
 						return result;
 					case "Err_ActivateSheets":
 						string ErrMsg = "ActivateSheets - Failed";
 						WriteTraceLog(ref ErrMsg);
+						result = false;
 						break;
 					default:
 						throw;
@@ -792,16 +794,16 @@ namespace swBackOfficeTask
 			{
 				string PropertiesTimeResult = null;
 				lngEnd = Environment.TickCount;
-				// timeGetTime counts milliseconds and can wrap. When the end reading is smaller
-				// than the start, the elapsed time is taken as end + (65535 - start). For example,
-				// start 65000 and end 100 give 100 + 535 = 635.
+				// The millisecond count is a 32-bit value that wraps. When the end reading is smaller
+				// than the start, the elapsed time is taken as end + (2^32 - start). For example,
+				// start 2147483000 and end -2147483000 give 1296.
 				if ((lngEnd >= lngStart))
 				{
 					PropertiesTimeResult = Convert.ToString(lngEnd - lngStart);
 				}
 				else
 				{
-					PropertiesTimeResult = Convert.ToString(lngEnd + (65535 - lngStart));
+					PropertiesTimeResult = Convert.ToString(lngEnd + (4294967296L - lngStart));
 				}
 				return "Timer Change = " + PropertiesTimeResult;
 			}

@@ -22,8 +22,14 @@ namespace swBackOfficeTask
 				if (m_isEnabled)
 				{
 					StreamWriter outFile = new StreamWriter(m_filePath, true);
-					outFile.WriteLine(inMessage);
-					outFile.Close();
+					try
+					{
+						outFile.WriteLine(inMessage);
+					}
+					finally
+					{
+						outFile.Close();
+					}
 				}
 				return true; // Log was sucessful
 			}
