@@ -81,9 +81,13 @@ namespace swBackOfficeTask
                     if (launchSW)
                     {
                         // Starts a new SolidWorks instance through its COM class id, replacing any
-                        // instance held before.
+                        // instance held before; one started by an earlier relaunch is exited
+                        // first. The new one is marked as self-started, so that DoCleanup exits
+                        // it. An instance that was attached through SetSolidWorks is never closed.
+                        _ = DoCleanup();
                         m_swApp = (SldWorks)Activator.CreateInstance(Type.GetTypeFromCLSID(
                             new Guid("666AAEE2-7A21-40FC-B768-2078840A88C3")));
+                        iIsNewSW = true;
                     }
 
                     _ = m_swApp.LoadAddIn(fileCodeBase);
@@ -166,7 +170,7 @@ namespace swBackOfficeTask
                 char[] semicolon = { ';' };
                 char dot = '.';
 
-                string[] dataPathArray = swDataPath.Split(semicolon);
+                string[] dataPathArray = swDataPath.Split(semicolon, StringSplitOptions.RemoveEmptyEntries);
 
                 List<string> ecadFileList = new List<string>
                 {
@@ -183,21 +187,20 @@ namespace swBackOfficeTask
                 };
                 foreach (string dataPath in dataPathArray)
                 {
-                    // Any entry that is not an existing file is treated as a folder. An empty
-                    // entry, such as the one after a trailing semicolon, throws inside
-                    // Directory.GetFiles, and the outer catch returns false.
+                    // Any entry that is not an existing file is treated as a folder. Empty
+                    // entries, such as the one after a trailing semicolon, are dropped by the
+                    // split.
                     if (File.Exists(dataPath))
                     {
-                        // The extension is taken from the last dot. For "C:\x\board.v2.emn" that
-                        // gives "emn", and the lookup "*.emn" in the pattern list is
-                        // case-sensitive.
+                        // The extension is taken from the last dot. For "C:\x\board.v2.EMN" that
+                        // gives "EMN", which is looked up in lower case as "*.emn".
                         int dotIndex = dataPath.LastIndexOf(dot);
                         if (-1 != dotIndex)
                         {
                             string filePath = dataPath;
                             string fileExtension = filePath.Substring(dotIndex + 1);
 
-                            if (ecadFileList.Contains("*." + fileExtension))
+                            if (ecadFileList.Contains("*." + fileExtension.ToLower()))
                             {
                                 _ = BuildECADAssembly(filePath);
                             }
@@ -219,34 +222,35 @@ namespace swBackOfficeTask
                                 {
                                     _ = BuildECADAssembly(setFile);
                                 }
-                                catch(Exception)
+                                catch(Exception ex)
                                 {
                                     // When a conversion throws, a new SolidWorks instance is
-                                    // created and the add-in is loaded into it. The file that
-                                    // failed is not tried again. If the add-in still cannot be
-                                    // obtained, the whole run returns false and DoCleanup is
-                                    // skipped.
+                                    // created, the add-in is loaded into it and the file that
+                                    // failed is tried once more; a second failure ends the run
+                                    // through the outer catch. If the add-in cannot be obtained,
+                                    // the run cleans up and returns false.
                                     if(!GetCWAddinObject(true))
                                     {
+                                        returnedErrString = ex.Message + " in RunSolidWorkCircuitWorks.";
+                                        _ = DoCleanup();
                                         return false;
                                     }
-                                    // Marks the instance as self-started, so that DoCleanup exits
-                                    // it. An instance that was attached through SetSolidWorks is
-                                    // never closed.
-                                    iIsNewSW = true;
+                                    _ = BuildECADAssembly(setFile);
                                 }
                             }
                         }
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                returnedErrString = ex.Message + " in RunSolidWorkCircuitWorks.";
+                _ = DoCleanup();
                 return false;
             }
 
-            // Runs only when the loop completes. Every early return leaves m_swApp set and any
-            // started instance still running.
+            // Runs when the loop completes; the failures after the add-in was first obtained
+            // clean up before they return.
             _ = DoCleanup();
 
             return true;

@@ -133,6 +133,17 @@ namespace swBackOfficeTask.Tests
             }
         }
 
+        [Fact]
+        public void CircuitWorks_builds_a_listed_upper_case_ECAD_file_and_skips_an_empty_entry()
+        {
+            using (var ws = new Workspace())
+            {
+                string board = ws.Doc("BOARD.EMN", ".HEADER");
+                Assert.True(CircuitWorks(ws, board + ";"));
+                Assert.Contains("ecad=" + board, ws.Read("BOARD.SLDASM"));
+            }
+        }
+
         static bool Render(Workspace ws, string study, string deleteTemp)
         {
             var task = new clsRenderAnimationAviTask();
