@@ -200,16 +200,18 @@ namespace swBackOfficeTask
 				
 				string XRTKeyValue = "CLSID\\" + sGuid + "\\InprocServer32";
 				
-                Microsoft.Win32.RegistryKey theKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, 
+                Microsoft.Win32.RegistryKey baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, 
                     Microsoft.Win32.RegistryView.Registry64);
                 
-				theKey = theKey.OpenSubKey(XRTKeyValue);
+				Microsoft.Win32.RegistryKey theKey = baseKey.OpenSubKey(XRTKeyValue);
+				baseKey.Close();
 
                 if (theKey != null)
 				{
 					// The default (unnamed) value of InprocServer32 holds the DLL path; if the key
 					// is absent the path stays null and is passed to the loader as is.
 					strResult = theKey.GetValue("").ToString();
+					theKey.Close();
 				}
 				
 				lRetVal = LoadDesignCheckerAddin(strResult);
@@ -334,16 +336,18 @@ namespace swBackOfficeTask
 					stOutput.Close();
 				}
 				
-				//Save any corrected documents
+				//Save any corrected documents; the run succeeds only when the check passed and the
+				//save succeeded.
 				if (AutoCorrectAllFailuresFlag)
 				{
-					functionReturnValue = Part.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref dummyRet, ref longstatus);
+					functionReturnValue = Part.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref dummyRet, ref longstatus) && functionReturnValue;
 				}
 				
                 return functionReturnValue;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+                returnedErrString = ex.Message + " in RunSolidWorksDesignChecker.";
                 functionReturnValue = false;
                 return functionReturnValue;
             }

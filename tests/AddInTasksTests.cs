@@ -69,15 +69,16 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
-        public void Design_check_reports_corrects_and_saves_the_document()
+        public void Design_check_reports_corrects_and_saves_the_document_and_passes_it_once_corrected()
         {
             using (var ws = new Workspace())
             {
                 ws.Doc("lever.SLDPRT", "units=inch", "property=|Material|30|Steel");
-                Assert.True(DesignCheck(ws, "lever.SLDPRT", true));
+                Assert.False(DesignCheck(ws, "lever.SLDPRT", true));
                 Assert.Contains("1 failed; units=mm (is inch)", ws.Read("reports/lever_DesignCheck.txt"));
                 Assert.Equal(new[] { "Design check of lever.SLDPRT: 1 failed; units=mm (is inch)", "1" }, File.ReadAllLines(ws.File("DesignCheckerReport.txt")));
                 Assert.Contains("units=mm", ws.Read("lever.SLDPRT"));
+                Assert.True(DesignCheck(ws, "lever.SLDPRT", true));
             }
         }
 
