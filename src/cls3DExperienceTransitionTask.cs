@@ -325,6 +325,7 @@ namespace swBackOfficeTask
             {
                 functionReturnValue = false;
                 returnedErrString = "";
+                openDoc = saveDoc = rebuildTime = activateDrawingSheets = activateConfigs = compatibility = 0;
 
                 string docType = null;
                 int errors = default(int);
@@ -378,7 +379,7 @@ namespace swBackOfficeTask
                 if (need3DexpCompatibility)
                 {
                     // The compatibility check runs only for parts and assemblies. Drawings skip
-                    // it, and their compatibility time keeps its earlier value.
+                    // it, and their compatibility time stays 0.
                     if (docType == "SW_PART_TYPE" || docType == "SW_PART_TYPE_OLD" || docType == "SW_ASSEMBLY_TYPE" || docType == "SW_ASSEMBLY_TYPE_OLD")
                     {
                         title = Path.GetFileName(docNameIn);
@@ -401,10 +402,8 @@ namespace swBackOfficeTask
                 }
 
 
-                if (m_bRebuildDataMark)
+                if (modelDoc != null && m_bRebuildDataMark)
                 {
-                    // modelDoc is not checked for null here, unlike the steps before and after. A
-                    // null document with this option set throws into the catch block.
                     cfgMgr = modelDoc.ConfigurationManager;
                     if (cfgMgr != null)
 
@@ -442,8 +441,8 @@ namespace swBackOfficeTask
                         {
                             startTime = DateTime.Now;
                             // A false result with an empty error string does not stop the task.
-                            // ActivateAllConfigs swallows exceptions and never sets the string, so
-                            // processing always continues.
+                            // ActivateAllConfigs sets the string when it throws, so a configuration
+                            // that fails stops the task before the rebuild and save.
                             if (!ActivateAllConfigs(ref modelDoc, ref returnedErrString))
                             {
                                 if (returnedErrString != "")
@@ -475,29 +474,27 @@ namespace swBackOfficeTask
                     
                     if(needMacro){
 
-                        // The macro field is split on ';' and the prefix is trimmed off as each
-                        // macro runs, so macroFile is changed in place. A second call on the same
-                        // instance sees only the last macro. For example, "a.swp;b.swp" runs
-                        // a.swp, then b.swp, and leaves macroFile as "b.swp".
-                        var semicolonIndex = macroFile.IndexOf(';');
+                        // A copy of the macro field is split on ';' and the prefix is trimmed off
+                        // as each macro runs, so every file runs the whole list. For example,
+                        // "a.swp;b.swp" runs a.swp, then b.swp.
+                        var macroList = macroFile;
+                        var semicolonIndex = macroList.IndexOf(';');
 
-                        // A leading ';' gives index 0, which ends the loop at once. The whole
-                        // remaining string, separators included, is then passed to the single run
-                        // below.
-                        while(semicolonIndex > 0)
+                        // An empty entry, such as one before a leading ';', is passed to RunMacro,
+                        // which runs nothing for it.
+                        while(semicolonIndex >= 0)
                         { 
-                            var macroToRun = macroFile.Substring(0, semicolonIndex);
+                            var macroToRun = macroList.Substring(0, semicolonIndex);
                             m_swApp.RunMacro(macroToRun, "", "main");
-                            macroFile = macroFile.Substring(semicolonIndex+1);
-                            semicolonIndex = macroFile.IndexOf(';');
+                            macroList = macroList.Substring(semicolonIndex+1);
+                            semicolonIndex = macroList.IndexOf(';');
                         }
 
-                        // After the loop the index is either -1 or 0. At 0, because of a leading
-                        // ';', no final macro is run. A trailing ';' leaves an empty string here,
-                        // which is still passed to RunMacro.
+                        // After the loop the index is -1 and the last entry is run. A trailing
+                        // ';' leaves an empty string here, which is still passed to RunMacro.
                         if (semicolonIndex == -1)
                         {
-                            m_swApp.RunMacro(macroFile, "", "main");
+                            m_swApp.RunMacro(macroList, "", "main");
                         }
                         
                     }
@@ -518,9 +515,8 @@ namespace swBackOfficeTask
                     DevLog.WriteLine("Time to save " + docNameIn + " is " + savetime, true, 438, "RunSolidWorksTask");
                     saveDoc = savetime;
 
-                    // The timing fields are instance fields that are never reset between files. A
-                    // step skipped for this file adds the previous file's seconds to the total and
-                    // to the CSV row.
+                    // The timing fields are reset for each file, so a step skipped for this file
+                    // counts 0 in the total and in the CSV row.
                     totalTime = openDoc + saveDoc + activateConfigs + activateDrawingSheets + rebuildTime + compatibility;
                     DevLog.WriteLine("Total time taken by " + docNameIn + "  " + totalTime, true, 442, "RunSolidWorksTask");
                     // The CSV row is appended in this column order: name, open, save, rebuild,
@@ -609,7 +605,7 @@ namespace swBackOfficeTask
                  modelDoc = (SldWorks.ModelDoc2)m_swApp.GetOpenDocumentByName(docNameIn);
 
                 // An already-open document counts as success, and the open timing and the
-                // load-warning checks are skipped. openDoc keeps the value from any earlier run.
+                // load-warning checks are skipped, so openDoc stays 0.
                 if (modelDoc != null)
                 {
                     functionReturnValue = true;
@@ -794,8 +790,9 @@ namespace swBackOfficeTask
                 return functionReturnValue;
             }
 
-            catch
+            catch (Exception ex)
             {
+                returnedErrString = ex.Message + " in ActivateAllConfigs.";
             }
 
             return functionReturnValue;

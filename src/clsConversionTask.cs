@@ -328,9 +328,9 @@ namespace swBackOfficeTask
                     {
                         if (m_bActivateAllConfigs)
                         {
-                            // A false return with an empty error string stops nothing, because
-                            // ActivateAllConfigs catches its own failures and leaves
-                            // returnedErrString untouched.
+                            // A false return with an empty error string stops nothing;
+                            // ActivateAllConfigs sets returnedErrString when it throws, so a
+                            // configuration that fails stops the run before the rebuild and save.
                             if (!ActivateAllConfigs(ref Part, ref returnedErrString) && (returnedErrString != ""))
                             {
                                 goto Herr;
@@ -737,8 +737,8 @@ namespace swBackOfficeTask
         /// <summary>
         /// Shows each configuration other than the starting one and collects the names of those
         /// with feature errors into a single comma-separated warning. The starting configuration is
-        /// shown again at the end. Any exception returns false and leaves returnedErrString
-        /// unchanged.
+        /// shown again at the end. Any exception returns false with its message in
+        /// returnedErrString.
         /// </summary>
         private bool ActivateAllConfigs(
             ref SolidWorks.Interop.sldworks.IModelDoc2 Part,
@@ -798,8 +798,9 @@ namespace swBackOfficeTask
                 ActivateAllConfigs = true;
                 return ActivateAllConfigs;
             }
-            catch
+            catch (Exception ex)
             {
+                returnedErrString = ex.Message + " in ActivateAllConfigs.";
             }
             return ActivateAllConfigs;
         }

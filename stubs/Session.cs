@@ -351,7 +351,7 @@ namespace SolidWorks.Interop.sldworks
         /// <summary>Macros are not run: the stand-in checks that the file exists and journals it.</summary>
         public bool RunMacro(string fileName, string moduleName, string procedureName)
         {
-            if (!File.Exists(S.FullPath(fileName))) return false;
+            if (string.IsNullOrEmpty(fileName) || !File.Exists(S.FullPath(fileName))) return false;
             S.Journal("' RunMacro " + fileName + " " + moduleName + "." + procedureName);
             return true;
         }

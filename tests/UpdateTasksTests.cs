@@ -215,5 +215,27 @@ namespace swBackOfficeTask.Tests
                 Assert.StartsWith(part + ",", File.ReadAllText(status));
             }
         }
+
+        [Fact]
+        public void Transition_runs_every_macro_for_each_file_and_after_a_leading_separator()
+        {
+            using (var ws = new Workspace())
+            {
+                var task = new cls3DExperienceTransitionTask();
+                ISldWorks app = ws.Session;
+                string warnings = ws.File("warnings.log"), macros = ws.Doc("one.swp", "'") + ";" + ws.Doc("two.swp", "'"), leading = ";" + ws.Doc("three.swp", "'");
+                bool on = true;
+                task.SetSolidWorks(ref app);
+                task.SetWarningFilePath(ref warnings);
+                task.SetNeedMacro(ref on);
+                task.SetMacroFile(ref macros);
+                Assert.True(RunPrivate(task, "RunSolidWorksTask", ws.Doc("a.SLDPRT", "version=32000"), out string error), error);
+                Assert.True(RunPrivate(task, "RunSolidWorksTask", ws.Doc("b.SLDPRT", "version=32000"), out error), error);
+                Assert.Equal(2, ws.Journal.Split('\n').Count(l => l.Contains("RunMacro " + ws.File("one.swp"))));
+                task.SetMacroFile(ref leading);
+                Assert.True(RunPrivate(task, "RunSolidWorksTask", ws.File("a.SLDPRT"), out error), error);
+                Assert.Contains("RunMacro " + ws.File("three.swp"), ws.Journal);
+            }
+        }
     }
 }
