@@ -128,28 +128,38 @@ namespace swBackOfficeTask
                     configNameArray = (string[])Part.GetConfigurationNames();
 
                     // Always reads 50 tokens regardless of NumberOfProps; a shorter token array
-                    // throws into the catch, leaving the document open.
+                    // throws into the catch, which closes the document unsaved.
+                    bool anyValidConfigName = false;
                     for (int i = 0; i < 50; i++)
                     {
                         changeCustomProps(CustomPropTokens[i], Part);
+                        anyValidConfigName |= isValidConfigName;
                     }
 
-                    // isValidConfigName reflects only the last token processed, so an invalid
-                    // final token skips the save even if earlier tokens were written.
-                    if (isValidConfigName)
+                    // The document is saved when any token named a valid configuration, so an
+                    // invalid token does not discard what the others wrote. A failed save, such as
+                    // that of a read-only file, fails the run.
+                    int errors = 0, warnings = 0;
+                    bool saved = true;
+                    if (anyValidConfigName)
                     {
-                        Part.Save();
+                        saved = Part.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref errors, ref warnings);
                     }
 
-                    result = true;
+                    result = saved;
                     Part = null;
-                    // The document is closed even when it was not saved, discarding any unsaved
-                    // property changes.
+                    // The document is closed whether or not it was saved.
                     swApp.CloseDoc(taskFilePathName);
                 }
             }
             catch
             {
+                // The document opened for this run is closed unsaved.
+                if (Part != null)
+                {
+                    Part = null;
+                    swApp.CloseDoc(taskFilePathName);
+                }
                 result = false;
             }
             return result;
@@ -261,15 +271,17 @@ namespace swBackOfficeTask
                     while (i < configCount)
                     {
                         propConfigName = configNameArray[i];
-                        Part.AddCustomInfo3(propConfigName, propName, propType, propValue);
+                        if (!Part.AddCustomInfo3(propConfigName, propName, propType, propValue))
+                        {
+                            Part[propConfigName, propName] = propValue;
+                        }
                         i++;
                     }
                 }
                 else
                 {
                     // If adding fails, usually because the property already exists, the value is
-                    // overwritten instead; the "*.*" branch has no such fallback, so existing
-                    // properties there keep their old values.
+                    // overwritten instead, as in the "*.*" branch above.
                     if (!Part.AddCustomInfo3(propConfigName, propName, propType, propValue))
                     {
                         Part[propConfigName, propName] = propValue;

@@ -189,7 +189,7 @@ namespace swBackOfficeTask.Tests
         {
             using (var ws = new Workspace())
             {
-                string doc = ws.Doc("a.SLDPRT", "configuration=Default", "configuration=Long", "property=|Material|30|Steel");
+                string doc = ws.Doc("a.SLDPRT", "configuration=Default", "configuration=Long", "property=|Material|30|Steel", "property=Long|Cost|5|1");
                 Assert.True(UpdateProperties(ws, doc, "Material|30|Iron||30", "Cost|5|9.5|*.*|5", "Rev|30|B|long|30"));
                 string[] saved = File.ReadAllLines(doc);
                 Assert.Contains("property=|Material|30|Iron", saved);
@@ -200,14 +200,17 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
-        public void Token_for_an_unknown_configuration_is_logged_and_the_document_not_saved()
+        public void Token_for_an_unknown_configuration_is_logged_the_valid_ones_saved_and_a_read_only_document_fails()
         {
             using (var ws = new Workspace())
             {
                 string doc = ws.Doc("a.SLDPRT", "configuration=Default");
                 Assert.True(UpdateProperties(ws, doc, "Rev|30|B|Default|30", "Owner|30|x|Nope|30"));
                 Assert.Contains("Custom Props Warning: Error: , changeCustomProps, <InvalidConfiguration>Nope</InvalidConfiguration>", ws.Read("errors.log"));
-                Assert.Equal("configuration=Default", File.ReadAllText(doc).Trim());
+                Assert.Contains("property=Default|Rev|30|B", File.ReadAllLines(doc));
+                File.SetAttributes(doc, FileAttributes.ReadOnly);
+                Assert.False(UpdateProperties(ws, doc, "Rev|30|C|Default|30"));
+                Assert.DoesNotContain("property=Default|Rev|30|C", File.ReadAllLines(doc));
             }
         }
 
