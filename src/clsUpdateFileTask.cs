@@ -358,12 +358,12 @@ public class clsUpdateFileTask
                 object[] parameter1 = { compatibilityBackupOption };
                 bool dummy_val = Convert.ToBoolean(m_swApp.Command(saveAs3DExperienceCommand, parameter1));
 
-                swDoc.Save3(((int)swSaveAsOptions_e.swSaveAsOptions_Silent), ref errors, ref warnings);
+                bool saved = swDoc.Save3(((int)swSaveAsOptions_e.swSaveAsOptions_Silent), ref errors, ref warnings);
 
                 // Closing goes by m_FileName, not docNameIn, so SetFileName must hold the name
                 // SolidWorks knows the document by.
                 m_swApp.CloseDoc(m_FileName);
-                b = true;
+                b = saved;
             }
         }
         catch
@@ -375,8 +375,8 @@ public class clsUpdateFileTask
     }
     /// <summary>
     /// Opens, logs failed features, rebuilds and saves a part, assembly or drawing. It returns true
-    /// only when the save path completes, and any exception yields false with returnedErrString
-    /// unchanged.
+    /// only when the save succeeds, and any exception yields false with its message in
+    /// returnedErrString.
     /// </summary>
     public bool RunSolidWorksUpdate(string docNameIn, ref string returnedErrString)
     {
@@ -470,15 +470,15 @@ public class clsUpdateFileTask
 
 
                 // The frame is minimized during the zoom and save, then maximized again whatever
-                // its earlier state was.
+                // its earlier state was. The run succeeds only when the save does.
                 m_swApp.FrameState = (int)swWindowState_e.swWindowMinimized;
                 swDoc.ViewZoomtofit();
-                swDoc.Save();
+                bool saved = swDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref errors, ref warnings);
                 m_swApp.FrameState = (int)swWindowState_e.swWindowMaximized;
 
 
                 m_swApp.CloseDoc(m_FileName);
-                b = true;
+                b = saved;
             }
             else if ((fileType == "SW_PART_TYPE") || (fileType == "SW_PART_TYPE_OLD") || (fileType == "SW_ASSEMBLY_TYPE") || (fileType == "SW_ASSEMBLY_TYPE_OLD"))
             {
@@ -508,15 +508,16 @@ public class clsUpdateFileTask
 
                 m_swApp.FrameState = (int)swWindowState_e.swWindowMinimized;
                 swDoc.ViewZoomtofit();
-                swDoc.Save();
+                bool saved = swDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref errors, ref warnings);
                 m_swApp.FrameState = (int)swWindowState_e.swWindowMaximized;
 
                 m_swApp.CloseDoc(m_FileName);
-                b = true;
+                b = saved;
             }
         }
-        catch
+        catch (Exception ex)
         {
+            returnedErrString = ex.Message + " in RunSolidWorksUpdate.";
         }
         finally
         {
