@@ -175,8 +175,8 @@ namespace swBackOfficeTask
                 // Load the COSMOSWorks Add-in's DLL
 
                 lrets = LoadCosWorksAddin(strDllFileName);
-                // LoadAddIn results 0 and 2 both count as loaded. Other codes only set a message,
-                // and execution continues.
+                // LoadAddIn results 0 and 2 both count as loaded. Other codes return false, and
+                // only -1 and 1 set a message.
                 if (lrets != 0L && lrets != 2L)
                 {
                     if (lrets == -1L)
@@ -187,6 +187,7 @@ namespace swBackOfficeTask
                     {
                         returnedErrString = strDllFileName + " Not loaded: not an error.";
                     }
+                    return false;
                 }
 
                 // Connect to COSMOSWORKS Add-in's callback object
@@ -194,6 +195,7 @@ namespace swBackOfficeTask
                 if ((COSMOSObject == null))
                 {
                     returnedErrString = "COSMOSObject object not found.";
+                    return false;
                 }
 
                 // Connect to CosmosWorks and get a pointer to its highest-level object
@@ -201,9 +203,10 @@ namespace swBackOfficeTask
                 if ((COSMOSWORKS == null))
                 {
                     returnedErrString = "COSMOSWORKS object not found.";
+                    return false;
                 }
 
-                // This clears every add-in message set above, so they never reach the caller.
+                // The add-in is there, so the document steps start with an empty message.
                 returnedErrString = "";
 
                 longstatus = 0;
@@ -253,12 +256,14 @@ namespace swBackOfficeTask
                     if ((ActDoc == null))
                     {
                         returnedErrString = "No active document.";
+                        return false;
                     }
 
                     StudyMngr = ActDoc.StudyManager;
                     if ((StudyMngr == null))
                     {
                         returnedErrString = "StudyMngr object not there.";
+                        return false;
                     }
 
                     Study = StudyMngr.GetStudy(0);
@@ -297,10 +302,18 @@ namespace swBackOfficeTask
 
                     Part.Save();
 }
+                else
+                {
+                    // Only a part or an assembly is opened, so a drawing, another type or a failed
+                    // open leaves nothing to run the studies on.
+                    returnedErrString = "Document failed to open in SolidWorks";
+                    ret = false;
+                }
             }
 
-            catch
+            catch (Exception ex)
             {
+                returnedErrString = ex.Message + " in RunSolidWorksUpdateSimulation.";
                 ret = false;
             }
 
