@@ -69,15 +69,16 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
-        public void Design_check_reports_corrects_and_saves_the_document()
+        public void Design_check_reports_corrects_and_saves_the_document_and_passes_it_once_corrected()
         {
             using (var ws = new Workspace())
             {
                 ws.Doc("lever.SLDPRT", "units=inch", "property=|Material|30|Steel");
-                Assert.True(DesignCheck(ws, "lever.SLDPRT", true));
+                Assert.False(DesignCheck(ws, "lever.SLDPRT", true));
                 Assert.Contains("1 failed; units=mm (is inch)", ws.Read("reports/lever_DesignCheck.txt"));
                 Assert.Equal(new[] { "Design check of lever.SLDPRT: 1 failed; units=mm (is inch)", "1" }, File.ReadAllLines(ws.File("DesignCheckerReport.txt")));
                 Assert.Contains("units=mm", ws.Read("lever.SLDPRT"));
+                Assert.True(DesignCheck(ws, "lever.SLDPRT", true));
             }
         }
 
@@ -130,6 +131,17 @@ namespace swBackOfficeTask.Tests
                 Assert.Contains("ecad=" + ws.File("boards/main.brd"), ws.Read("boards/main.SLDASM"));
                 Assert.Contains("ecad=" + ws.File("boards/io/front.idf"), ws.Read("boards/io/front.SLDASM"));
                 Assert.Equal(2, Directory.GetFiles(ws.Dir, "*.SLDASM", SearchOption.AllDirectories).Length);
+            }
+        }
+
+        [Fact]
+        public void CircuitWorks_builds_a_listed_upper_case_ECAD_file_and_skips_an_empty_entry()
+        {
+            using (var ws = new Workspace())
+            {
+                string board = ws.Doc("BOARD.EMN", ".HEADER");
+                Assert.True(CircuitWorks(ws, board + ";"));
+                Assert.Contains("ecad=" + board, ws.Read("BOARD.SLDASM"));
             }
         }
 
