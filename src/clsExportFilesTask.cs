@@ -711,6 +711,8 @@ namespace swBackOfficeTask
 				if (!openOK || Part == null)
 				{
 					this.Part = null;
+					this.swApp.CloseDoc(docNameIn);
+					this.swApp.FrameState = (int)swWindowState_e.swWindowNormal;
 					return false;
 				}
 
@@ -748,12 +750,7 @@ namespace swBackOfficeTask
 						else
 						{
 							this.swApp.SetUserPreferenceIntegerValue((int)swUserPreferenceIntegerValue_e.swDxfOutputNoScale, (int)swDxfOutputScaleType_e.swDxf_UserDefinedScale);
-							// A factor of exactly 1 is not written, so the application keeps
-							// whatever scale factor it already held.
-							if (this.dxfOutputScaleFactor != 1)
-							{
-								this.swApp.SetUserPreferenceDoubleValue((int)swUserPreferenceDoubleValue_e.swDxfScaleFactor, this.dxfOutputScaleFactor);
-							}
+							this.swApp.SetUserPreferenceDoubleValue((int)swUserPreferenceDoubleValue_e.swDxfScaleFactor, this.dxfOutputScaleFactor);
 						}
 						//- Set the sheet range/paper space options. Default value for each preference 
 						//shown in (); taken into
@@ -1009,12 +1006,16 @@ namespace swBackOfficeTask
 					this.taskFileNameOnly = Path.GetFileNameWithoutExtension(docNameIn);
 					if (this.exportFileType == "dxf" || this.exportFileType == "dwg")
 					{
-						// DXF/DWG is written only for drawings; a part or assembly reaches no
-						// save, openOK stays true and no error text is set. Only the current sheet
-						// is exported, whatever the sheet range settings.
+						// DXF/DWG is written only for drawings; a part or assembly is reported as
+						// not exported. Only the current sheet is exported, whatever the sheet range
+						// settings.
 						if ((int)(this.Part.GetType()) == (int)swDocumentTypes_e.swDocDRAWING)
 						{
 							openOK = Export_File_1(this.taskFileNameOnly, this.exportFileType);
+						}
+						else
+						{
+							openOK = false;
 						}
 					}
 					else
@@ -1026,14 +1027,16 @@ namespace swBackOfficeTask
 					if (!openOK)
 					{
 						returnedErrString = "Document could not be exported/saved.";
+						retVal = false;
 					}
 
 					this.Part = null;
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
-
+				retVal = false;
+				returnedErrString = ex.Message + " in function RunSolidworksExport.";
 			}
 
 			if (retVal == false)
@@ -1041,8 +1044,9 @@ namespace swBackOfficeTask
 				if (this.swApp != null)
 				{
 					// On failure the document is closed so the next task does not find it already
-					// open; on success it stays open.
+					// open, and the window is set back to normal; on success the document stays open.
 					this.swApp.CloseDoc(docNameIn);
+					this.swApp.FrameState = (int)swWindowState_e.swWindowNormal;
 				}
 
 				if (returnedErrString == "")
@@ -1301,9 +1305,8 @@ namespace swBackOfficeTask
 				else if (this.exportFileType == "dxf" || this.exportFileType == "dwg" || this.exportFileType == "vda" || this.exportFileType == "3dxml" || this.exportFileType == "XAML" || this.exportFileType == "cgr" || this.exportFileType == "hsf" || this.exportFileType == "hcg" || this.exportFileType == "ai" || this.exportFileType == "wrl")
 				{
 					Part.ViewZoomtofit();
-					// SaveAs3 returns an error code, not success, and it is discarded; these
-					// formats are reported as written regardless.
-					Part.SaveAs3(filePathName, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, 0);
+					// SaveAs3 returns an error code, not success: 0 means written.
+					functionReturnValue = Part.SaveAs3(filePathName, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, 0) == 0;
 				}
 				else if (this.exportFileType == "pdf")
 				{
@@ -1324,13 +1327,13 @@ namespace swBackOfficeTask
 					functionReturnValue = Part.SaveAs4(filePathName, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent + (int)swSaveAsOptions_e.swSaveAsOptions_UpdateInactiveViews, ref status, ref warnings);
 				}
 
-				// Success is forced true after any save that did not throw, so a false result from
-				// SaveAs4 or SaveAs is not reported; the output path is still logged.
-				functionReturnValue = true;
 				// Each output path goes to the warning logger wrapped in ExportFilePath tags,
 				// which is the log line the caller can read back for produced files.
-				outputString = "<ExportFilePath>" + filePathName + "</ExportFilePath>";
-				this.WarningOut(ref outputString);
+				if (functionReturnValue)
+				{
+					outputString = "<ExportFilePath>" + filePathName + "</ExportFilePath>";
+					this.WarningOut(ref outputString);
+				}
 
 			}
 			catch

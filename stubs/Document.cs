@@ -244,6 +244,7 @@ namespace SolidWorks.Interop.sldworks
         internal int SaveTo(string path, bool copy, string extra)
         {
             path = Session.FullPath(path);
+            if (!Directory.Exists(Path.GetDirectoryName(path))) return (int)swFileSaveError_e.swGenericSaveError;
             string ext = Path.GetExtension(path).ToLowerInvariant();
             if (NativeExtensions.Contains(ext))
             {

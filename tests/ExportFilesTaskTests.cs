@@ -1,11 +1,13 @@
+using System;
 using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
 using Xunit;
 
 namespace swBackOfficeTask.Tests
 {
     public class ExportFilesTaskTests
     {
-        static bool Export(Workspace ws, string doc, string type, out string error)
+        static bool Export(Workspace ws, string doc, string type, out string error, Action<clsExportFilesTask> setup = null)
         {
             var task = new clsExportFilesTask();
             ISldWorks app = ws.Session;
@@ -16,6 +18,7 @@ namespace swBackOfficeTask.Tests
             task.SetExportFileType(ref ext);
             task.SetExportToOriginalFolderFlag(ref original);
             task.SetOutputFolderPath(ref folder);
+            setup?.Invoke(task);
             error = null;
             return task.RunSolidWorksExport(doc, ref error);
         }
@@ -49,6 +52,49 @@ namespace swBackOfficeTask.Tests
                 Assert.Equal("File '" + locked + "' has view-only restriction.", error);
                 Assert.False(Export(ws, ws.File("missing.SLDPRT"), "step", out error));
                 Assert.False(System.IO.Directory.Exists(ws.File("out")) && System.IO.Directory.GetFiles(ws.File("out")).Length > 0);
+            }
+        }
+
+        [Fact]
+        public void Exports_that_write_no_file_fail_and_log_no_path()
+        {
+            using (var ws = new Workspace())
+            {
+                string part = ws.Doc("bracket.SLDPRT", "body=12|0");
+                Assert.False(Export(ws, part, "step", out string error));
+                Assert.Equal("Document could not be exported/saved.", error);
+                Assert.DoesNotContain("ExportFilePath", ws.Read("errors.log"));
+                System.IO.Directory.CreateDirectory(ws.File("out"));
+                Assert.False(Export(ws, part, "dxf", out error));
+                Assert.Equal("Document could not be exported/saved.", error);
+            }
+        }
+
+        [Fact]
+        public void Export_that_throws_fails_with_its_cause_and_sets_the_window_back()
+        {
+            using (var ws = new Workspace())
+            {
+                System.IO.Directory.CreateDirectory(ws.File("out"));
+                string part = ws.Doc("bracket.SLDPRT", "body=12|0");
+                Assert.False(Export(ws, part, "pdf", out string error, t => { bool on = true; int dpi = 9; t.SetPdfHighQuality(ref on); t.SetpdfGeometryDPI(ref dpi); }));
+                Assert.EndsWith(" in function RunSolidworksExport.", error);
+                Assert.Equal((int)swWindowState_e.swWindowNormal, ws.App.FrameState);
+            }
+        }
+
+        [Fact]
+        public void Dxf_scale_factor_of_one_replaces_an_earlier_factor()
+        {
+            using (var ws = new Workspace())
+            {
+                System.IO.Directory.CreateDirectory(ws.File("out"));
+                string drawing = ws.Doc("plate.SLDDRW", "sheet=Sheet1");
+                foreach (double factor in new[] { 2.0, 1.0 })
+                {
+                    Assert.True(Export(ws, drawing, "dxf", out string error, t => { double f = factor; t.SetDxfOutputScaleFactor(ref f); }), error);
+                }
+                Assert.Contains("double.79=1", ws.Read("out/plate.dxf").Split('\n'));
             }
         }
     }
