@@ -397,12 +397,7 @@ namespace swBackOfficeTask
                             else
                             {
                                 this.swApp.SetUserPreferenceIntegerValue(136, 1);
-                                // A factor of exactly 1 leaves the stored scale preference
-                                // untouched.
-                                if (this.dxfOutputScaleFactor != 1)
-                                {
-                                    this.swApp.SetUserPreferenceDoubleValue(79, this.dxfOutputScaleFactor);
-                                }
+                                this.swApp.SetUserPreferenceDoubleValue(79, this.dxfOutputScaleFactor);
                             }
                             // The sheet range type is always 2 at this point, whatever
                             // SetDxfSheetRangeType received.
@@ -463,13 +458,17 @@ namespace swBackOfficeTask
                         // gives A.
                         this.taskFileNameOnly = System.IO.Path.GetFileNameWithoutExtension(docNameIn);
 
-                        // DXF and DWG are written only from drawings. For an assembly, openFlag
-                        // keeps the true value set on opening, and the upload step still runs.
+                        // DXF and DWG are written only from drawings. An assembly is reported as
+                        // not exported, and nothing is uploaded.
                         if (exportFileType == "dxf" || exportFileType == "dwg")
                         {
                             if (((IModelDoc2)Part).GetType() == (int)swDocumentTypes_e.swDocDRAWING)
                             {
                                 openFlag = Export_File_1(this.taskFileNameOnly, this.exportFileType);
+                            }
+                            else
+                            {
+                                openFlag = false;
                             }
                         }
                        
@@ -485,10 +484,8 @@ namespace swBackOfficeTask
                         else
                         {
                             string derivedOutputName = string.Format("{0}.{1}", this.taskFileNameOnly, this.exportFileType);
-                            // The upload path is built from the source document's folder, not from
-                            // exportFolderPath. Both are the same only when exporting to the
-                            // original folder.
-                            string derivedOutputFullPath = System.IO.Path.GetDirectoryName(docNameIn) + "\\" + derivedOutputName;
+                            // The upload path is the file Save_File wrote in exportFolderPath.
+                            string derivedOutputFullPath = this.exportFolderPath + "\\" + derivedOutputName;
                             string derivedOutputUploadError = "";
 
                             if ((string.Equals(this.exportFileType, "dxf") || string.Equals(this.exportFileType, "dwg") || string.Equals(this.exportFileType, "pdf")) && swPlatformUtils.isOnPremise())
@@ -533,12 +530,12 @@ namespace swBackOfficeTask
                 {
                     functionReturnValue = false;
                     Part = null;
-                    return functionReturnValue;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                
+                functionReturnValue = false;
+                returnedErrString = ex.Message + " in function RunGenerateDerivedOutPutTask.";
             }
 
             // On failure, the document is closed by its path. If no message was set, the
@@ -773,8 +770,7 @@ namespace swBackOfficeTask
 
         /// <summary>
         /// Saves the open document to exportFolderPath under the given name and logs the full path
-        /// to the warning log. It returns true whenever no exception is thrown, even if the SaveAs
-        /// call reported failure.
+        /// to the warning log. It returns true only when the SaveAs call reported success.
         /// </summary>
         public bool Save_File(string exportFileName)
         {
@@ -798,7 +794,7 @@ namespace swBackOfficeTask
                 if (this.exportFileType == "dxf" || this.exportFileType == "dwg")
                 {
 
-                    Part.SaveAs3(exportFilePath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, 0);
+                    Result = Part.SaveAs3(exportFilePath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, 0) == 0;
                 }
                 else if (this.exportFileType == "pdf")
                 {
@@ -818,11 +814,12 @@ namespace swBackOfficeTask
                     Result = Part.SaveAs4(exportFilePath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, ((int)swSaveAsOptions_e.swSaveAsOptions_Silent) + ((int)swSaveAsOptions_e.swSaveAsOptions_UpdateInactiveViews), ref Error, ref Warning);
                 }
 
-                Result = true;
-
-                string exportFile = "<ExportFilePath>" + exportFilePath + "</ExportFilePath>";
-                // Log new filename to file					
-                WarningOut(ref exportFile);
+                if (Result)
+                {
+                    string exportFile = "<ExportFilePath>" + exportFilePath + "</ExportFilePath>";
+                    // Log new filename to file					
+                    WarningOut(ref exportFile);
+                }
             }
 
             catch

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -40,7 +41,7 @@ namespace swBackOfficeTask.Tests
             return server;
         }
 
-        static bool Derive(Workspace ws, string doc, string type, out string error)
+        static bool Derive(Workspace ws, string doc, string type, out string error, Action<clsGenerateDerivedOutputTask> setup = null)
         {
             var task = new clsGenerateDerivedOutputTask();
             ISldWorks app = ws.Session;
@@ -54,6 +55,7 @@ namespace swBackOfficeTask.Tests
             task.SetExportToOriginalFolderFlag(ref original);
             task.SetTaskFileDir(ref dir);
             task.SetStepType(ref stepType);
+            setup?.Invoke(task);
             error = null;
             return task.RunGenerateDerivedOutPutTask(doc, ref error);
         }
@@ -141,6 +143,40 @@ namespace swBackOfficeTask.Tests
                 Assert.Contains("\"format\":\"DXF\"", error);
                 Assert.True(swPlatformUtils.isDSDOuptodate(DrawingId, "DXF"));
                 Assert.Empty(Directory.GetFiles(ws.Dir, "bracket_*"));
+            }
+        }
+
+        [Fact]
+        public void Derived_output_goes_to_the_output_folder_and_that_file_is_uploaded()
+        {
+            using (var ws = new Workspace())
+            using (SignedIn(ws, true, Obj("Drawing", DrawingId)))
+            {
+                string doc = ws.Doc("bracket_" + DrawingId + ".SLDDRW", "sheet=Sheet1"), output = ws.File("out");
+                Action<clsGenerateDerivedOutputTask> toOutput = t => { bool original = false; t.SetExportToOriginalFolderFlag(ref original); t.SetOutputFolderPath(ref output); };
+                Derive(ws, doc, "pdf", out string error, toOutput);
+                Assert.Equal("Document could not be exported/saved.", error);
+                Assert.True(File.Exists(doc));
+                Directory.CreateDirectory(output);
+                Assert.True(Derive(ws, doc, "pdf", out error, toOutput), error);
+                Assert.True(swPlatformUtils.isDSDOuptodate(DrawingId, "PDF"), error);
+                Assert.Empty(Directory.GetFiles(output));
+            }
+        }
+
+        [Fact]
+        public void Derived_output_that_is_not_written_or_throws_says_why()
+        {
+            using (var ws = new Workspace())
+            {
+                string assembly = ws.Doc("gearbox_" + AssemblyId + ".SLDASM", "configuration=Default");
+                Derive(ws, assembly, "dxf", out string error);
+                Assert.Equal("Document could not be exported/saved.", error);
+                Assert.True(File.Exists(assembly));
+                string drawing = ws.Doc("bracket_" + DrawingId + ".SLDDRW", "sheet=Sheet1");
+                Assert.False(Derive(ws, drawing, "pdf", out error, t => { bool on = true; int dpi = 9; t.SetPdfHighQuality(ref on); t.SetpdfGeometryDPI(ref dpi); }));
+                Assert.EndsWith(" in function RunGenerateDerivedOutPutTask.", error);
+                Assert.Null(ws.App.ActiveDoc);
             }
         }
 
