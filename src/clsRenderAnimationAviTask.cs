@@ -209,9 +209,9 @@ namespace swBackOfficeTask
 
         /// <summary>
         /// Runs the whole job: open the source document, size its view, find the motion study named
-        /// by the view setting and render it to the output file. Any exception ends the run and
-        /// returns the status reached so far, which stays false until a render or the finish step
-        /// sets it.
+        /// by the view setting and render it to the output file. The status is the result of that
+        /// render. Any exception ends the run: it is logged, returned in returnedErrString, and the
+        /// application is closed.
         /// </summary>
         public bool RunSolidWorksRenderAnimationTask(string docNameIn, ref string returnedErrString)
         {
@@ -245,6 +245,7 @@ namespace swBackOfficeTask
                         Directory.Delete(m_sBO_TASK_FLDR_2B_DEL, true);
                         swApp.ExitApp();
                         swApp = null;
+                        return status;
                     }
                 }
 
@@ -265,6 +266,7 @@ namespace swBackOfficeTask
                     }
                     swApp.ExitApp();
                     swApp = null;
+                    return status;
                 }
                 ErrorOut("Render_Task : Task Begin.", m_sErrorFilePath);
 
@@ -338,6 +340,7 @@ namespace swBackOfficeTask
                             m_bStatus = DeleteAllFiles(m_sBO_TASK_FLDR_2B_DEL, "*.sld*");
                             Directory.Delete(m_sBO_TASK_FLDR_2B_DEL, true);
                         }
+                        return status;
                     }
                     else
                     {
@@ -358,6 +361,7 @@ namespace swBackOfficeTask
                             m_bStatus = DeleteAllFiles(m_sBO_TASK_FLDR_2B_DEL, "*.sld*");
                             Directory.Delete(m_sBO_TASK_FLDR_2B_DEL, true);
                         }
+                        return status;
                     }
                     else
                     {
@@ -453,7 +457,6 @@ namespace swBackOfficeTask
                         CheckAPIResult(m_lStatus, "Render_Task : Folder Delete");
                     }
                     ErrorOut("Render_Task : Task Finished.",m_sErrorFilePath);
-                    status = true;
                     // This closes the application when it is still open, so it is shut down
                     // whether or not temporary files were deleted.
                     if (swApp != null)
@@ -463,8 +466,15 @@ namespace swBackOfficeTask
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                returnedErrString = ex.Message + " in RunSolidWorksRenderAnimationTask.";
+                ErrorOut("Render_Task_Error : " + returnedErrString, m_sErrorFilePath);
+                if (swApp != null)
+                {
+                    swApp.ExitApp();
+                    swApp = null;
+                }
             }
             return status;
         }

@@ -133,13 +133,13 @@ namespace swBackOfficeTask.Tests
             }
         }
 
-        static bool Render(Workspace ws, string study, string deleteTemp)
+        static bool Render(Workspace ws, string study, string deleteTemp, out string error, string fps = "7.5")
         {
             var task = new clsRenderAnimationAviTask();
             ISldWorks app = ws.Session;
             string log = ws.File("render.log"), doc = ws.Doc("tmp/lever.SLDPRT", "motionstudy=Motion Study 1", "motionstudy=Animation 1"), name = "lever.SLDPRT",
-                temp = ws.File("tmp"), avi = ws.File("out/lever.avi"), width = "640", height = "480", output = "0", start = "0", end = "0", fps = "7.5",
-                position = "800, 600, 10, 20", error = null;
+                temp = ws.File("tmp"), avi = ws.File("out/lever.avi"), width = "640", height = "480", output = "0", start = "0", end = "0",
+                position = "800, 600, 10, 20";
             Directory.CreateDirectory(ws.File("out"));
             task.SetSolidWorks(ref app);
             task.SetErrorFilePath(ref log);
@@ -156,6 +156,7 @@ namespace swBackOfficeTask.Tests
             task.SetTaskRenderAnimationAVI_FPS(ref fps);
             task.SetTaskDeleteTempFiles(ref deleteTemp);
             task.SetTaskViewPosition(ref position);
+            error = null;
             return task.RunSolidWorksRenderAnimationTask(doc, ref error);
         }
 
@@ -164,7 +165,7 @@ namespace swBackOfficeTask.Tests
         {
             using (var ws = new Workspace())
             {
-                Assert.True(Render(ws, "Animation 1", "1"));
+                Assert.True(Render(ws, "Animation 1", "1", out string error), error);
                 string avi = ws.Read("out/lever.avi");
                 Assert.Contains("motionstudy=Animation 1", avi);
                 Assert.Contains("avi=640x480|7.5 fps|0-0|entire True|output 0", avi);
@@ -179,10 +180,22 @@ namespace swBackOfficeTask.Tests
         {
             using (var ws = new Workspace())
             {
-                Assert.True(Render(ws, "Explode 1", "0"));
+                Assert.False(Render(ws, "Explode 1", "0", out string error));
                 Assert.False(File.Exists(ws.File("out/lever.avi")));
                 Assert.DoesNotContain("SaveToAVI", ws.Read("render.log"));
                 Assert.True(File.Exists(ws.File("tmp/lever.SLDPRT")));
+            }
+        }
+
+        [Fact]
+        public void Animation_render_that_throws_logs_and_returns_the_cause_and_exits()
+        {
+            using (var ws = new Workspace())
+            {
+                Assert.False(Render(ws, "Animation 1", "0", out string error, "fast"));
+                Assert.EndsWith(" in RunSolidWorksRenderAnimationTask.", error);
+                Assert.Contains("Render_Task_Error : " + error, ws.Read("render.log"));
+                Assert.Throws<COMException>(() => ws.App.ActiveDoc);
             }
         }
     }
