@@ -175,7 +175,7 @@ namespace swBackOfficeTask
         }
 
         /// <summary>
-        /// Returns true only when at least one sheet received the model and SaveAs2 was reached.
+        /// Returns true only when at least one sheet received the model and SaveAs2 succeeded.
         /// Toolbar visibility is saved before any toolbar is hidden, so it can be put back on
         /// success and on failure.
         /// </summary>
@@ -276,20 +276,20 @@ namespace swBackOfficeTask
                         SaveAsFilePathName = outputFolderPath + "\\" + taskFileName;
                     }
 
-                    // Success is set before SaveAs2, and the SaveAs2 result is not checked.
-                    RunSolidWorksCreateDrawings = true;
-
                     //save the file -> Silent, No Prop's
-                    swDoc.SaveAs2(SaveAsFilePathName, (int)clsCreateDrawingsTask.swSaveAsVersion_e.swSaveAsCurrentVersion, false, true);
-
-                    for (int i = 0; i < MAX_TOOLBARS; i++)
+                    RunSolidWorksCreateDrawings = swDoc.SaveAs2(SaveAsFilePathName, (int)clsCreateDrawingsTask.swSaveAsVersion_e.swSaveAsCurrentVersion, false, true) == 0;
+                    if (!RunSolidWorksCreateDrawings)
                     {
-                        swDoc.SetToolbarVisibility(i, toolbarsv[i]);
+                        returnedErrString = "Document could not be saved.";
                     }
+                }
 
+                for (int i = 0; i < MAX_TOOLBARS; i++)
+                {
+                    swDoc.SetToolbarVisibility(i, toolbarsv[i]);
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 // Clean up and try to exit cleanly
                 if (swDoc != null)
@@ -300,6 +300,7 @@ namespace swBackOfficeTask
                     }
                 }
                 RunSolidWorksCreateDrawings = false;
+                returnedErrString = ex.Message + " in RunSolidWorksCreateDrawings.";
             }
             return RunSolidWorksCreateDrawings;
         }

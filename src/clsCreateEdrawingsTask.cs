@@ -221,7 +221,7 @@ namespace swBackOfficeTask
 
 
 		/// <summary>
-		/// Returns true only when the document was opened, activated and SaveAs4 was reached
+		/// Returns true only when the document was opened, activated and saved by SaveAs4
 		/// without an exception; any thrown error yields false.
 		/// </summary>
 		public bool RunSolidWorksCreateEdrawings(string docNameIn, ref string returnedErrString)
@@ -303,17 +303,21 @@ namespace swBackOfficeTask
 					swDocument.GraphicsRedraw2();
 					swApp.SetUserPreferenceIntegerValue((int)swUserPreferenceIntegerValue_e.swEdrawingsSaveAsSelectionOption, (int)swEdrawingSaveAsOption_e.swEdrawingSaveAll);
 
-					// Silent (1) plus UpdateInactiveViews (16) gives option value 17; errors and
-					// warnings are filled but not checked.
-					swDocument.SaveAs4(tempFilePath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, ((int)swSaveAsOptions_e.swSaveAsOptions_Silent + (int)swSaveAsOptions_e.swSaveAsOptions_UpdateInactiveViews), ref errors, ref warnings);
+					// Silent (1) plus UpdateInactiveViews (16) gives option value 17; a failed
+					// save fails the run.
+					functionReturnValue = swDocument.SaveAs4(tempFilePath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, ((int)swSaveAsOptions_e.swSaveAsOptions_Silent + (int)swSaveAsOptions_e.swSaveAsOptions_UpdateInactiveViews), ref errors, ref warnings);
+					if (!functionReturnValue) {
+						returnedErrString = "Document could not be saved.";
+					}
 
 					swDocument = null;
 					// Closed by title, captured before SaveAs4, so the reference is dropped first
 					// and the title stays usable.
 					swApp.CloseDoc(docTitleStr);
 				}
-			} catch {
+			} catch (Exception ex) {
 				functionReturnValue = false;
+				returnedErrString = ex.Message + " in RunSolidWorksCreateEdrawings.";
 			}
 			return functionReturnValue;
 		}

@@ -161,8 +161,9 @@ namespace swBackOfficeTask
 					functionReturnValue = true;
 				}
 
-			} catch {
+			} catch (System.Exception ex) {
 				functionReturnValue = false;
+				returnedErrString = ex.Message + " in RunSolidWorksCreateHighQualityViews.";
 			}
 			return functionReturnValue;
 		}

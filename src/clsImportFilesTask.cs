@@ -119,8 +119,8 @@ namespace swBackOfficeTask
 		}
 		
 		/// <summary>
-		/// Returns true only when a document became active and a save was attempted. A load that
-		/// leaves no active document returns false with the error string still empty.
+		/// Returns true only when a document became active and was saved. A load that leaves no
+		/// active document returns false with the error string still empty.
 		/// </summary>
 		public bool RunSolidWorks(string docNameIn, ref string returnedErrString)
 		{
@@ -134,12 +134,11 @@ namespace swBackOfficeTask
             modBOUtilities boUtil = new modBOUtilities();
             fileExt = boUtil.GetFileType(docNameIn);
             // When output goes to a separate folder, the source file is copied there first and
-            // imported from the copy. File.Copy throws if a file of that name already exists
-            // there, so a rerun into the same folder fails before loading.
+            // imported from the copy. A copy left there by an earlier run is overwritten.
             if (!m_OutputToOriginalFolder)
             {
                 string newDocNameIn = m_OutputFolderPath + "\\"+System.IO.Path.GetFileName(docNameIn);
-                System.IO.File.Copy(docNameIn, newDocNameIn);
+                System.IO.File.Copy(docNameIn, newDocNameIn, true);
                 docNameIn = newDocNameIn;
             }
 
@@ -209,12 +208,12 @@ namespace swBackOfficeTask
 
                 // Drawings are saved as .slddrw. Every other document is tried as an assembly
                 // first, and a nonzero SaveAs2 result retries it as a part. The result is true
-                // either way, so a failed save is not reported to the caller.
+                // only when the last save succeeded.
                 if (Part.GetType() == (int) swDocumentTypes_e.swDocDRAWING)
 				{
 					SaveAsFilePathName = SaveAsFileName + ".slddrw";
 					ret = Part.SaveAs2(SaveAsFilePathName, (int) swSaveAsVersion_e.swSaveAsCurrentVersion, false, false);
-					functionReturnValue = true;
+					functionReturnValue = ret == 0;
 				}
 				else
 				{
@@ -225,7 +224,7 @@ namespace swBackOfficeTask
 						SaveAsFilePathName = SaveAsFileName + ".sldprt";
 						ret = Part.SaveAs2(SaveAsFilePathName, (int) swSaveAsVersion_e.swSaveAsCurrentVersion, false, false);
 					}
-					functionReturnValue = true;
+					functionReturnValue = ret == 0;
 				}
 				
 				// The title is read before closing because CloseDoc takes the document title, not

@@ -238,9 +238,9 @@ namespace swBackOfficeTask
 		}
 		
 		/// <summary>
-		/// Returns true once the document is activated, even if printing later throws, because the
-		/// catch swallows the exception. Returns false for unknown file types, view-only files and
-		/// open failures.
+		/// Returns true once the document is activated and printed. Returns false, with the cause
+		/// in returnedErrString, for unknown file types, view-only files, open failures and any
+		/// exception while setting up or printing.
 		/// </summary>
 		public bool RunSolidWorksPrint(string docNameIn, ref string returnedErrString)
 		{
@@ -249,7 +249,7 @@ namespace swBackOfficeTask
 			ModelDocExtension printDocExt;
 			PageSetup printPageSetup;
 			PrintSpecification printSpec;
-			
+			bool [] ToolbarCurrentSettings = new bool[29];
 			
 			try
 			{
@@ -311,6 +311,11 @@ namespace swBackOfficeTask
 
 				if (!keepRun || printDoc == null)
 				{
+					if (returnedErrString == "")
+					{
+						returnedErrString = "File '" + docNameIn + "' could not be opened.";
+					}
+					m_swApp.CloseDoc(docNameIn);
 					m_swApp = null;
 					return false;
 				}
@@ -318,8 +323,7 @@ namespace swBackOfficeTask
 				//diable all solidworks toolbars
 				printDoc.SetFeatureManagerWidth(30);
 				// Visibility of toolbars 0 to 28 is saved and all of them are hidden, then
-				// restored after printing. If an exception occurs in between, they stay hidden.
-				bool [] ToolbarCurrentSettings = new bool[29];
+				// restored after printing, or by the catch if an exception occurs in between.
 				for (i = 0; i <= 28; i++)
 				{
 					ToolbarCurrentSettings[i] = printDoc.GetToolbarVisibility(i);
@@ -519,8 +523,17 @@ namespace swBackOfficeTask
 					m_swApp = null;
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				if (printDoc != null)
+				{
+					for (int t = 0; t <= 28; t++)
+					{
+						printDoc.SetToolbarVisibility(t, ToolbarCurrentSettings[t]);
+					}
+				}
+				functionReturnValue = false;
+				returnedErrString = ex.Message + " in function RunSolidworksPrint.";
 			}
 			
 			// On failure, only docNameIn is closed. Err().Description supplies the message unless

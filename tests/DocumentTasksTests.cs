@@ -49,6 +49,19 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
+        public void Drawing_that_cannot_be_made_or_saved_fails_with_its_cause()
+        {
+            using (var ws = new Workspace())
+            {
+                Assert.False(CreateDrawing(ws, ws.File("missing.DRWDOT"), out string error));
+                Assert.EndsWith(" in RunSolidWorksCreateDrawings.", error);
+                File.SetAttributes(ws.Doc("out/bracket.SLDDRW", "sheet=Old"), FileAttributes.ReadOnly);
+                Assert.False(CreateDrawing(ws, ws.Doc("b.DRWDOT", "sheet=Sheet1", "predefined=Sheet1|Front"), out error));
+                Assert.Equal("Document could not be saved.", error);
+            }
+        }
+
+        [Fact]
         public void Edrawings_file_is_written_in_the_chosen_folder_with_the_options_set()
         {
             using (var ws = new Workspace())
@@ -72,6 +85,10 @@ namespace swBackOfficeTask.Tests
                 Assert.Contains("toggle.212=True", saved);
                 Assert.Contains("toggle.366=False", saved);
                 Assert.Null(ws.App.ActiveDoc);
+                string missing = ws.File("gone");
+                task.SetOutPutFolderPath(ref missing);
+                Assert.False(task.RunSolidWorksCreateEdrawings(doc, ref error));
+                Assert.Equal("Document could not be saved.", error);
             }
         }
 
@@ -93,7 +110,7 @@ namespace swBackOfficeTask.Tests
             }
         }
 
-        static bool Print(Workspace ws, string doc, string printer, int range, string pages)
+        static bool Print(Workspace ws, string doc, string printer, int range, string pages, out string error)
         {
             var task = new clsPrintFiles();
             ISldWorks app = ws.Session;
@@ -110,7 +127,7 @@ namespace swBackOfficeTask.Tests
             task.SetPrintPageRange(ref pages);
             task.SetPrintCopies(ref copies);
             task.SetPageSetupPaperOrientation(ref orientation);
-            string error = "";
+            error = "";
             return task.RunSolidWorksPrint(doc, ref error);
         }
 
@@ -120,11 +137,29 @@ namespace swBackOfficeTask.Tests
             using (var ws = new Workspace())
             {
                 string doc = ws.Doc("p.SLDDRW", "sheet=Sheet1");
-                Assert.True(Print(ws, doc, "PDFCreator", 0, ""));
+                Assert.True(Print(ws, doc, "PDFCreator", 0, "", out string error), error);
                 Assert.Contains("print=printer=Microsoft Print to PDF|copies=2|collate=False|ranges=1-250|scalemethod=0|papersize=0|orientation=2", ws.Read("prints/p.SLDDRW.pdf"));
-                Assert.True(Print(ws, doc, "Office Laser", 1, "1-3,5,7-6"));
+                Assert.True(Print(ws, doc, "Office Laser", 1, "1-3,5,7-6", out error), error);
                 Assert.Contains("' Print p.SLDDRW printer=Office Laser|copies=2|collate=False|ranges=1-3,5-5|scalemethod=3", ws.Journal);
                 Assert.Single(Directory.GetFiles(ws.File("prints")));
+            }
+        }
+
+        [Fact]
+        public void Print_that_fails_gives_its_cause_closes_the_document_and_shows_the_toolbars()
+        {
+            using (var ws = new Workspace())
+            {
+                int errors = 0, warnings = 0;
+                ModelDoc2 other = ws.App.OpenDoc6(ws.Doc("a.SLDPRT"), 1, 1, "", ref errors, ref warnings);
+                string locked = ws.Doc("v.SLDDRW", "sheet=Sheet1", "viewonly=1");
+                Assert.False(Print(ws, locked, "Office Laser", 0, "", out string error));
+                Assert.Equal("File '" + locked + "' has view-only restriction.", error);
+                Assert.Same(other, ws.App.ActiveDoc);
+                Assert.False(Print(ws, ws.Doc("p.SLDDRW", "sheet=Sheet1"), "Office Laser", 1, "1-x", out error));
+                Assert.EndsWith(" in function RunSolidworksPrint.", error);
+                Assert.Same(other, ws.App.ActiveDoc);
+                Assert.True(other.GetToolbarVisibility(3));
             }
         }
 
@@ -155,6 +190,19 @@ namespace swBackOfficeTask.Tests
                     Directory.GetFiles(ws.File("out")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
                 Assert.Equal("Warning: <CheckBodyFailure>3</CheckBodyFailure>", ws.Read("warnings.log").Trim());
                 Assert.Null(ws.App.ActiveDoc);
+            }
+        }
+
+        [Fact]
+        public void Rerun_imports_over_the_earlier_copy_and_fails_when_the_output_cannot_be_saved()
+        {
+            using (var ws = new Workspace())
+            {
+                Assert.True(Import(ws, "plan.dxf", "sheet=Sheet1"));
+                Assert.True(Import(ws, "plan.dxf", "sheet=Sheet2"));
+                Assert.Contains("sheet=Sheet2", ws.Read("out/plan.slddrw"));
+                File.SetAttributes(ws.File("out/plan.slddrw"), FileAttributes.ReadOnly);
+                Assert.False(Import(ws, "plan.dxf", "sheet=Sheet3"));
             }
         }
 
