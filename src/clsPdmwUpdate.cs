@@ -96,8 +96,8 @@ namespace swBackOfficeTask
 		}
 
 		/// <summary>
-		/// Deletes the entire updating directory, not only the backup files. It returns false, with
-		/// a logged warning, when the delete fails.
+		/// Deletes the "_bk_" backup files in the updating directory. It returns false, with a
+		/// logged warning, when the delete fails.
 		/// </summary>
 		private bool CleanUpBackupFiles()
 		{
@@ -109,7 +109,8 @@ namespace swBackOfficeTask
 
 				if (!string.IsNullOrEmpty(updatingDir))
 				{
-					System.IO.Directory.Delete(updatingDir, true); 
+					foreach (string backupFile in System.IO.Directory.GetFiles(updatingDir, "*.*_bk_*"))
+						System.IO.File.Delete(backupFile);
 				}
 
 				result = true;
@@ -855,8 +856,8 @@ namespace swBackOfficeTask
 				diskSize = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(directoryForFiles)).AvailableFreeSpace;
 
 				// Requires 3000 bytes of headroom beyond the file size. If that check fails, this
-				// deletes the whole updating directory, including earlier "_bk_" backups, then
-				// checks free space once more.
+				// deletes the earlier "_bk_" backups in the updating directory, then checks free
+				// space once more.
 				if (sizeNeeded + 3000d > diskSize)
 				{
 					CleanUpBackupFiles();
@@ -1182,6 +1183,7 @@ namespace swBackOfficeTask
 
 						if (user.IsAdmin == false)
 						{
+							pdmwConn.Logout();
 							returnedErrString = "User Not Admin";
 						}
 						else
