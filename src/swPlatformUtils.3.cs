@@ -49,12 +49,12 @@ namespace swBackOfficeTask
                     string data = content.ReadAsStringAsync().Result;
 
                     dynamic result = deSerializeObject(data);
-                    // A missing key or an empty body (null result) throws an exception that the
-                    // WebException handler below does not catch.
+                    // A missing key or an empty body (null result) throws; the handler below
+                    // leaves the empty string as the result.
                     securityContext = result["SecurityContext"];
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
@@ -105,12 +105,12 @@ namespace swBackOfficeTask
                     }
                 }
             }
-            catch (WebException e)
+            catch (Exception e)
             {
                 Console.WriteLine(e.Message);
             }
 
-            // Stays empty when no platform or service matches, or after a WebException.
+            // Stays empty when no platform or service matches, or after a failed request or reply.
             return derivedFormataccessURL;
         }
 

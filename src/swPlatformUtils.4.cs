@@ -40,7 +40,7 @@ namespace swBackOfficeTask
             }
 
          }
-         catch (WebException ex)
+         catch (Exception ex)
          {
             Console.WriteLine(ex.Message);
          }

@@ -126,7 +126,7 @@ namespace swBackOfficeTask
                 }
                 return commitDerivedOutputFile(in client, in path, in phid, in receipt, in stepType);
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
@@ -206,7 +206,7 @@ namespace swBackOfficeTask
                 var drwContent = new StringContent(draJson);
                 drwContent.Headers.ContentType = new MediaTypeWithQualityHeaderValue("application/json");
                 // The blocking .Result waits on the request; failures surface wrapped in
-                // AggregateException, which the WebException handler does not catch.
+                // AggregateException, which the handler below reports as out of date.
                 using (var drwResponse = client.PostAsync(doLocateUrl, drwContent).Result)
                 {
                     using (HttpContent drwResponseContent = drwResponse.Content)
@@ -247,7 +247,7 @@ namespace swBackOfficeTask
                     }
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
@@ -266,7 +266,7 @@ namespace swBackOfficeTask
             }
 
             // Exceptions thrown inside the two callees, not only from the type test, end here; a
-            // WebException yields false (out of date) rather than propagating.
+            // failed request yields false (out of date) rather than propagating.
             try
             {
                 // Format names match exactly and case-sensitively; any other value, including a
@@ -281,7 +281,7 @@ namespace swBackOfficeTask
                     return isDrawingDOuptodate(client, phid, fileType);
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using Microsoft.Win32;
 using Platform;
@@ -127,6 +128,39 @@ namespace swBackOfficeTask.Tests
                 Assert.Contains("\"format\":\"PDF\"", swPlatformUtils.GetTicketforFCSupload(DrawingId, file));
                 Assert.True(swPlatformUtils.isDSDOuptodate(DrawingId, "PDF"));
                 Assert.False(swPlatformUtils.isDSDOuptodate(DrawingId, "DXF"));
+            }
+        }
+
+        [Fact]
+        public void Requests_the_platform_refuses_to_connect_answer_empty_out_of_date_or_Failed()
+        {
+            using (var ws = new Workspace())
+            using (SignedIn(ws, false, Obj("Drawing", DrawingId)))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\swBackOfficeTask\Platform"))
+            {
+                // The document service, then the compass, at a loopback port that nothing listens on.
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                string closed = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                object space = key.GetValue("SpaceURL"), compass = key.GetValue("CompassURL");
+                key.SetValue("SpaceURL", closed + "space");
+                try
+                {
+                    HttpClient client = new HttpClient();
+                    Assert.Equal("", swPlatformUtils.getSecurityContext(client));
+                    Assert.Equal("", swPlatformUtils.getCSRFToken(client));
+                    Assert.False(swPlatformUtils.isDrawingDOuptodate(client, DrawingId, "PDF"));
+                    Assert.False(swPlatformUtils.isDSDOuptodate(AssemblyId, "STEP AP214"));
+                    Assert.Equal("Failed", swPlatformUtils.uploadDerivedOutputFiletoPlatform(DrawingId, ws.Doc("bracket.pdf", "a derived pdf"), 214));
+                    key.SetValue("CompassURL", closed + "compass");
+                    Assert.Equal("", swPlatformUtils.getDerivedFormatAccessURL(client));
+                }
+                finally
+                {
+                    key.SetValue("SpaceURL", space);
+                    key.SetValue("CompassURL", compass);
+                }
             }
         }
 
