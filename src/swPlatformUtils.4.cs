@@ -55,7 +55,9 @@ namespace swBackOfficeTask
          try
          {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            // Default headers apply to every later request sent through this client.
+            // Default headers apply to every later request sent through this client; the value an
+            // earlier call set is replaced, not repeated.
+            client.DefaultRequestHeaders.Remove("X-Requested-With");
             client.DefaultRequestHeaders.Add("X-Requested-With", "XMLHttpRequest");
 
             // Send the request.

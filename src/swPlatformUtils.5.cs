@@ -34,8 +34,9 @@ namespace swBackOfficeTask
                                                         "\"relativePath\":\"resource/v1/dsxcad/dsxcad:Drawing/" + phid + "\"}}";
 
                 string getFCSUploadTicketURL = spaceURL + "/resources/v1/modeler/dsdo/CheckinTicket?tenant=" + tenantId.ToUpper();
-                // Adds the token to the shared client's default headers, so each call appends
-                // another value to every later request made with this client.
+                // Puts the token in the shared client's default headers, in place of the one an
+                // earlier call set, for every later request made with this client.
+                client.DefaultRequestHeaders.Remove("ENO_CSRF_TOKEN");
                 client.DefaultRequestHeaders.Add("ENO_CSRF_TOKEN", csrfToken);
 
                 HttpRequestMessage checkinTicketReqMsg = new HttpRequestMessage(HttpMethod.Post, getFCSUploadTicketURL);
@@ -93,8 +94,10 @@ namespace swBackOfficeTask
                 // in the process, not only this request.
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
-                // These go to the shared client's default headers, so repeated calls pile up
-                // duplicate SecurityContext and Accept values.
+                // These go to the shared client's default headers, replacing the values an earlier
+                // call or the login set there, so that repeated calls send each header once.
+                client.DefaultRequestHeaders.Remove("SecurityContext");
+                client.DefaultRequestHeaders.Remove("Accept");
                 client.DefaultRequestHeaders.Add("SecurityContext", securityContext);
                 client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                 using (HttpContent content = new System.Net.Http.StringContent(contextualizationJSON))

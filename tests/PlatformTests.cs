@@ -165,6 +165,26 @@ namespace swBackOfficeTask.Tests
         }
 
         [Fact]
+        public void Repeated_ticket_requests_leave_one_value_of_each_default_header_on_the_client()
+        {
+            using (var ws = new Workspace())
+            using (SignedIn(ws, false))
+            {
+                HttpClient client = new HttpClient();
+                string url = "", ticket = "";
+                foreach (string token in new[] { "CSRF-1", "CSRF-2" })
+                {
+                    swPlatformUtils.getCheckInTicketUsingDFA(client, ref url, ref ticket);
+                    swPlatformUtils.getCheckInTicketUsing3DSpace(client, DrawingId, token, ref url, ref ticket);
+                }
+                Assert.Single(client.DefaultRequestHeaders.GetValues("SecurityContext"));
+                Assert.Single(client.DefaultRequestHeaders.Accept);
+                Assert.Single(client.DefaultRequestHeaders.GetValues("X-Requested-With"));
+                Assert.Equal(new[] { "CSRF-2" }, client.DefaultRequestHeaders.GetValues("ENO_CSRF_TOKEN"));
+            }
+        }
+
+        [Fact]
         public void Derived_output_of_a_drawing_is_uploaded_on_premise_and_the_local_files_deleted()
         {
             using (var ws = new Workspace())
