@@ -249,7 +249,7 @@ namespace swBackOfficeTask
 			ModelDocExtension printDocExt;
 			PageSetup printPageSetup;
 			PrintSpecification printSpec;
-			bool [] ToolbarCurrentSettings = new bool[29];
+			bool [] ToolbarCurrentSettings = null;
 			
 			try
 			{
@@ -324,6 +324,7 @@ namespace swBackOfficeTask
 				printDoc.SetFeatureManagerWidth(30);
 				// Visibility of toolbars 0 to 28 is saved and all of them are hidden, then
 				// restored after printing, or by the catch if an exception occurs in between.
+				ToolbarCurrentSettings = new bool[29];
 				for (i = 0; i <= 28; i++)
 				{
 					ToolbarCurrentSettings[i] = printDoc.GetToolbarVisibility(i);
@@ -525,7 +526,8 @@ namespace swBackOfficeTask
 			}
 			catch (Exception ex)
 			{
-				if (printDoc != null)
+				// Only a saved visibility is put back; before it is saved nothing was hidden.
+				if (printDoc != null && ToolbarCurrentSettings != null)
 				{
 					for (int t = 0; t <= 28; t++)
 					{
