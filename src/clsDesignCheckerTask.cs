@@ -348,6 +348,11 @@ namespace swBackOfficeTask
 			catch (Exception ex)
 			{
                 returnedErrString = ex.Message + " in RunSolidWorksDesignChecker.";
+                // As on the other failure paths, the document is closed.
+                if (swApp != null)
+                {
+                    swApp.CloseDoc(taskFilePathName);
+                }
                 functionReturnValue = false;
                 return functionReturnValue;
             }
