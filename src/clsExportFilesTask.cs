@@ -1051,9 +1051,8 @@ namespace swBackOfficeTask
 
 				if (returnedErrString == "")
 				{
-					// Err() reports the Visual Basic error state, which the swallowed C# exception
-					// above does not necessarily set, so the text may be empty apart from the
-					// suffix.
+					// Err() reports the Visual Basic error state, which no C# failure above sets,
+					// so the text may be empty apart from the suffix.
 					returnedErrString = Microsoft.VisualBasic.Information.Err().Description + " in function RunSolidworksExport.";
 				}
 			}
